@@ -1,0 +1,379 @@
+using Furion.DatabaseAccessor;
+using SqlSugar;
+using System.ComponentModel;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+using RenneVik.Attributes;
+
+
+namespace RenneVik.CBP.DataEntity;
+
+
+/// <summary>
+/// 需求表Order 数据模型实体类
+/// </summary>
+[Serializable]
+[SugarTable("Orders", "需求表Order表")]
+[Table("Orders")]
+[SysTable]
+[SugarIndex("IX_{table}_OWNER", nameof(OwnerId), OrderByType.Asc, nameof(ProjectId), OrderByType.Asc)]
+[Description("需求表Order数据模型实体类")]
+[DisplayName("需求表Order数据模型实体类")]
+public class Orders : IProjectId, IEntity, IOwnerId, IDataEntity, IBaseId, Furion.DatabaseAccessor.IEntity, Furion.DatabaseAccessor.IEntity<Furion.DatabaseAccessor.MasterDbContextLocator>, IPrivateEntity, ICreateBy,ICreateTime,IModifyBy,IModifyTime
+{
+    #region Properties
+
+    /// <summary>
+    /// 主键
+    /// </summary>
+    [SugarColumn(ColumnDescription = "主键", IsPrimaryKey = true)]
+    [Display(Name = "主键")]
+    [DisplayName("主键")]
+    [Key]
+    [Required]
+    public virtual long Id { get; set; }
+
+    /// <summary>
+    /// 企业ID
+    /// </summary>
+    [Display(Name = "企业ID")]
+    [DisplayName("企业ID")]
+    [SugarColumn(ColumnDescription = "企业ID", DefaultValue = "0")]
+    public virtual long OwnerId { get; set; }
+
+    /// <summary>
+    /// 项目ID
+    /// </summary>
+    [Display(Name = "项目ID")]
+    [DisplayName("项目ID")]
+    [SugarColumn(ColumnDescription = "项目ID", DefaultValue = "0")]
+    public virtual long ProjectId { get; set; }
+
+    /// <summary>
+    /// 已生产数量
+    /// </summary>
+    [SugarColumn(ColumnDescription = "已生产数量", DecimalDigits = 2, DefaultValue = "00000000.00")]
+    [Display(Name = "已生产数量")]
+    [DisplayName("已生产数量")]
+    public virtual decimal TableProduced { get; set; }
+
+
+    /// <summary>
+    /// 生产订单编号
+    /// </summary>
+    [SugarColumn(ColumnDescription = "生产订单编号", DefaultValue = "", Length = 800)]
+    [Display(Name = "生产订单编号")]
+    [DisplayName("生产订单编号")]
+    [MaxLength(800)]
+    public virtual string OrderCode { get; set; } = null!;
+
+    /// <summary>
+    /// 物料Id
+    /// </summary>
+    [SugarColumn(ColumnDescription = "物料名Id", DefaultValue = "0")]
+    [Display(Name = "物料Id")]
+    [DisplayName("物料Id")]
+    public virtual long TableItemId { get; set; }
+
+    /// <summary>
+    /// 物料编码
+    /// </summary>
+    [SugarColumn(ColumnDescription = "物料编码", DefaultValue = "", Length = 400)]
+    [Display(Name = "物料编码")]
+    [DisplayName("物料编码")]
+    [MaxLength(400)]
+    public virtual string TableItemCode { get; set; } = null!;
+
+    /// <summary>
+    /// 物料名称
+    /// </summary>
+    [SugarColumn(ColumnDescription = "物料名称", DefaultValue = "", Length = 400)]
+    [Display(Name = "物料名称")]
+    [DisplayName("物料名称")]
+    [MaxLength(400)]
+    public virtual string TableItemName { get; set; }
+
+    /// <summary>
+    /// 数量
+    /// </summary>
+    [SugarColumn(ColumnDescription = "数量", DecimalDigits = 2, DefaultValue = "0.00")]
+    [Display(Name = "数量")]
+    [DisplayName("数量")]
+    public virtual decimal TableNumber { get; set; }
+
+    /// <summary>
+    /// 物料单位
+    /// </summary>
+    [SugarColumn(ColumnDescription = "物料单位", DefaultValue = "", Length = 400)]
+    [Display(Name = "物料单位")]
+    [DisplayName("物料单位")]
+    [MaxLength(400)]
+    public virtual string TableItemUnit { get; set; } = null!;
+
+    /// <summary>
+    /// 使用部位id
+    /// </summary>
+    [SugarColumn(ColumnDescription = "使用部位id", DefaultValue = "0")]
+    [Display(Name = "使用部位id")]
+    [DisplayName("使用部位id")]
+    public virtual long TableUseLocationId { get; set; }
+
+    /// <summary>
+    /// 使用部位
+    /// </summary>
+    [SugarColumn(ColumnDescription = "使用部位", DefaultValue = "", Length = 800)]
+    [Display(Name = "使用部位")]
+    [DisplayName("使用部位")]
+    [MaxLength(800)]
+    public virtual string TableUseLocation { get; set; } = null!;
+
+    /// <summary>
+    /// 用途备注
+    /// </summary>
+    [SugarColumn(ColumnDescription = "用途备注", DefaultValue = "", Length = 300)]
+    [Display(Name = "用途备注")]
+    [DisplayName("用途备注")]
+    [MaxLength(300)]
+    public virtual string Notes { get; set; }
+
+    /// <summary>
+    /// 希望送达时间
+    /// </summary>
+    [SugarColumn(ColumnDescription = "希望送达时间", DefaultValue = "1753-01-01 00:00:00")]
+    [Display(Name = "希望送达时间")]
+    [DisplayName("希望送达时间")]
+    public virtual DateTime TableDeliveryTime { get; set; }
+
+    /// <summary>
+    /// 使用人
+    /// </summary>
+    [SugarColumn(ColumnDescription = "使用人", DefaultValue = "0")]
+    [Display(Name = "使用人")]
+    [DisplayName("使用人")]
+    public virtual long TableUsersId { get; set; }
+
+    /// <summary>
+    /// 使用人姓名
+    /// </summary>
+    [SugarColumn(ColumnDescription = "使用人姓名", DefaultValue = "", Length = 200)]
+    [Display(Name = "使用人姓名")]
+    [DisplayName("使用人姓名")]
+    [MaxLength(200)]
+    public virtual string TableUsersName { get; set; }
+
+    /// <summary>
+    /// 使用班组名称
+    /// </summary>
+    [SugarColumn(ColumnDescription = "使用班组名称", DefaultValue = "", Length = 1200)]
+    [Display(Name = "使用班组名称")]
+    [DisplayName("使用班组名称")]
+    [MaxLength(1200)]
+    public virtual string TeamName { get; set; }
+
+    /// <summary>
+    /// 使用班组
+    /// </summary>
+    [SugarColumn(ColumnDescription = "使用班组", DefaultValue = "0")]
+    [Display(Name = "使用班组")]
+    [DisplayName("使用班组")]
+    public virtual long TeamId { get; set; }
+
+    /// <summary>
+    /// 超量数量
+    /// </summary>
+    [SugarColumn(ColumnDescription = "超量数量", DecimalDigits = 2, DefaultValue = "0")]
+    [Display(Name = "超量数量")]
+    [DisplayName("超量数量")]
+    public virtual decimal OverloadNumber { get; set; }
+
+    /// <summary>
+    /// 超量日期
+    /// </summary>
+    [SugarColumn(ColumnDescription = "超量日期", DefaultValue = "1753-01-01 00:00:00")]
+    [Display(Name = "超量日期")]
+    [DisplayName("超量日期")]
+    public virtual DateTime OverloadTime { get; set; }
+
+    /// <summary>
+    /// 原材料配比
+    /// </summary> 
+    [SugarColumn(ColumnDescription = "原材料配比", DefaultValue = "0")]
+    [Display(Name = "原材料配比")]
+    [DisplayName("原材料配比")]
+    public virtual long RatioPlan { get; set; }
+
+    /// <summary>
+    /// 混凝土定义ID
+    /// </summary>
+    [SugarColumn(ColumnDescription = "混凝土定义ID", DefaultValue = "0")]
+    [Display(Name = "混凝土定义ID")]
+    [DisplayName("混凝土定义ID")]
+    public virtual long ConcreteLabelId { get; set; }
+
+    /// <summary>
+    /// 状态
+    /// </summary>
+    [SugarColumn(ColumnDescription = "状态", DefaultValue = "0")]
+    [Display(Name = "状态")]
+    [DisplayName("状态")]
+    public virtual int TableState { get; set; }
+
+    /// <summary>
+    /// 是否已补单
+    /// </summary>
+    [SugarColumn(ColumnDescription = "是否为补单", DefaultValue = "0")]
+    [Display(Name = "是否已补单")]
+    [DisplayName("是否已补单")]
+    public virtual bool IsStandby { get; set; }
+
+    /// <summary>
+    /// 申请人ID
+    /// </summary>
+    [SugarColumn(ColumnDescription = "申请人ID", DefaultValue = "0")]
+    [Display(Name = "申请人ID")]
+    [DisplayName("申请人ID")]
+    public virtual long ApplicantId { get; set; }
+
+    /// <summary>
+    /// 申请人姓名
+    /// </summary>
+    [SugarColumn(ColumnDescription = "申请人姓名", DefaultValue = "", Length = 400)]
+    [Display(Name = "申请人姓名")]
+    [DisplayName("申请人姓名")]
+    [MaxLength(400)]
+    public virtual string Applicant { get; set; } = null!;
+
+    /// <summary>
+    /// 创建人
+    /// </summary>
+    [SugarColumn(ColumnDescription = "创建人", DefaultValue = "0", IsOnlyIgnoreUpdate = true)]
+    [Display(Name = "创建人")]
+    [DisplayName("创建人")]
+    public virtual long CreateBy { get; set; }
+
+    /// <summary>
+    /// 创建日期
+    /// </summary>
+    [SugarColumn(ColumnDescription = "创建日期", DefaultValue = "1753-01-01 00:00:00", IsOnlyIgnoreUpdate = true)]
+    [Display(Name = "创建日期")]
+    [DisplayName("创建日期")]
+    public virtual DateTime CreateTime { get; set; }
+
+    /// <summary>
+    /// 修改人
+    /// </summary>
+    [SugarColumn(ColumnDescription = "修改人", DefaultValue = "0")]
+    [Display(Name = "修改人")]
+    [DisplayName("修改人")]
+    public virtual long ModifyBy { get; set; }
+
+    /// <summary>
+    /// 修改日期
+    /// </summary>
+    [SugarColumn(ColumnDescription = "修改日期", DefaultValue = "1753-01-01 00:00:00")]
+    [Display(Name = "修改日期")]
+    [DisplayName("修改日期")]
+    public virtual DateTime ModifyTime { get; set; }
+
+    /// <summary>
+    /// 生产审批状态（0未审核，1已审核,6、撤单后把这个状态设置的完成状态）
+    /// </summary>
+    [Display(Name = "生产审批状态0未审核，1已审核,6、撤单后把这个状态设置的完成状态）")]
+    [DisplayName("生产审批状态0未审核，1已审核,6、撤单后把这个状态设置的完成状态）")]
+    [SugarColumn(ColumnDescription = "审批状态0未审核，1已审核,6、撤单后把这个状态设置的完成状态）", DefaultValue = "0")]
+    public virtual int VerifyStatus { get; set; }
+
+    /// <summary>
+    /// 生产经理Id
+    /// </summary>
+    [Display(Name = "生产经理Id")]
+    [DisplayName("生产经理Id")]
+    [SugarColumn(ColumnDescription = "生产经理审批Id", DefaultValue = "0")]
+    public virtual long ReceiverId { get; set; }
+
+    /// <summary>
+    /// 生产经理审批名称
+    /// </summary>
+    [Display(Name = "生产经理审批名称")]
+    [DisplayName("生产经理审批名称")]
+    [SugarColumn(ColumnDescription = "生产经理审批名称", DefaultValue = "", Length = 100)]
+    public virtual string ReceiverName { get; set; }
+
+    /// <summary>
+    /// 项目名称
+    /// </summary>
+    [Display(Name = "项目名称")]
+    [DisplayName("项目名称")]
+    [SugarColumn(ColumnDescription = "项目名称", DefaultValue = "", Length = 800)]
+    [MaxLength(800)]
+    public virtual string ProjectName { get; set; }
+
+    /// <summary>
+    /// 排产时间
+    /// </summary>
+    [Display(Name = "排产时间")]
+    [DisplayName("排产时间")]
+    [SugarColumn(ColumnDescription = "排产时间", DefaultValue = "1753-01-01 00:00:00")]
+    public virtual DateTime SchedulingTime { get; set; }
+
+    /// <summary>
+    /// 搅拌站所属项目id
+    /// </summary>
+    [SugarColumn(ColumnDescription = "搅拌站所属项目id", DefaultValue = "0")]
+    [Display(Name = "搅拌站所属项目id")]
+    [DisplayName("搅拌站所属项目id")]
+    public virtual long StirPlantId { get; set; }
+
+    /// <summary>
+    /// 项目经理审核状态
+    /// </summary>
+    [Display(Name = "项目经理审核状态")]
+    [DisplayName("项目经理审核状态")]
+    [SugarColumn(ColumnDescription = "项目经理审核状态", DefaultValue = "0")]
+    public virtual bool PmReviewStatus { get; set; }
+
+    /// <summary>
+    /// 项目经理Id
+    /// </summary>
+    [Display(Name = "项目经理Id")]
+    [DisplayName("项目经理Id")]
+    public virtual long PmId { get; set; }
+
+    /// <summary>
+    /// 项目经理工号
+    /// </summary>
+    [Display(Name = "项目经理工号")]
+    [DisplayName("项目经理工号")]
+    [SugarColumn(ColumnDescription = "项目经理工号", DefaultValue = "", Length = 800)]
+    [MaxLength(800)]
+    public virtual string PmAccount { get; set; }
+
+    /// <summary>
+    /// 项目经理姓名
+    /// </summary>
+    [Display(Name = "项目经理姓名")]
+    [DisplayName("项目经理姓名")]
+    [SugarColumn(ColumnDescription = "项目经理姓名", DefaultValue = "", Length = 1020)]
+    [MaxLength(1020)]
+    public virtual string PmRealName { get; set; }
+
+    /// <summary>
+    /// 项目经理审核日期
+    /// </summary>
+    [Display(Name = "项目经理审核日期")]
+    [DisplayName("项目经理审核日期")]
+    [SugarColumn(ColumnDescription = "项目经理审核日期", DefaultValue = "1753-01-01 00:00:00")]
+    public virtual DateTime PmReviewData { get; set; }
+
+    /// <summary>
+    /// 已配送数量
+    /// </summary>
+    [SugarColumn(ColumnDescription = "已配送数量", DecimalDigits = 2, DefaultValue = "0")]
+    [Display(Name = "已配送数量")]
+    [DisplayName("已配送数量")]
+    public virtual decimal DeliveredNumber { get; set; }
+
+    #endregion
+
+
+}

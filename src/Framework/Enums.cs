@@ -1,0 +1,49 @@
+namespace RenneVik.Enums;
+
+/// <summary>Business error codes; the description is the message answered.</summary>
+public enum ErrorCode
+{
+    [Description("请求参数不能为空")] D0000,
+    [Description("补单记录不存在")] D0005,
+    [Description("变更记录不存在")] D0017,
+    [Description("参数错误")] D1000,
+    [Description("参数无效")] D1001,
+    [Description("记录不存在")] D1002,
+    [Description("原材料申领不存在")] D1011,
+    [Description("打印记录参数不能为空")] D1029,
+    [Description("订单ID无效")] D111,
+    [Description("配送批次参数不能为空")] D1400,
+    [Description("配送批次不存在")] D1500,
+    [Description("审核状态无效或申领不存在")] D2004,
+    [Description("配比名称或标号已存在")] D3014,
+    [Description("订单不存在")] D5000,
+    [Description("ID参数或生产数量异常")] D5001,
+    [Description("转产数量超过剩余数量")] D5005,
+    [Description("订单不可补单")] D5102,
+    [Description("配比明细参数不能为空")] D9000,
+    [Description("配比明细不存在")] D9005,
+    [Description("数据不存在")] DataNotExist,
+    [Description("参数无效")] InvalidParameters,
+    [Description("派车参数无效或记录不存在")] P0000001,
+    [Description("车间不存在")] S5004,
+    [Description("车间名称已存在")] S5009,
+    [Description("请求参数不能为空")] Warn001,
+    [Description("转产记录不存在")] Warn005,
+}
+
+/// <summary>The outcome of a sync.</summary>
+public enum SyncStatus
+{
+    Failed = 0,
+    Success = 1,
+    Succeed = Success,
+    Completed = Success,
+}
+
+/// <summary>Approval state of a raw-material requisition (0 pending, 1 approved, 2 rejected).</summary>
+public enum ApplyStatus
+{
+    Pending = 0,
+    Completed = 1,
+    Review_Failed = 2,
+}

@@ -1,0 +1,51 @@
+using System.Security.Claims;
+using Furion.DependencyInjection;
+using Furion.DynamicApiController;
+using Microsoft.AspNetCore.Http;
+using RenneVik.Authentification;
+
+namespace RenneVik.Service
+{
+    /// <summary>A service served as a dynamic API and resolved as a transient service under its interface.</summary>
+    public interface IService : IDynamicApiController, ITransient { }
+
+    /// <summary>Base of the API services: the signed-in user.</summary>
+    public abstract class BaseService
+    {
+        private readonly IServiceProvider _provider;
+
+        protected BaseService(IServiceProvider provider) => _provider = provider;
+
+        /// <summary>The signed-in user.</summary>
+        protected IUserManager User => _provider.GetRequiredService<IUserManager>();
+    }
+}
+
+namespace RenneVik.Authentification
+{
+    /// <summary>The signed-in user, read from the token's claims.</summary>
+    public interface IUserManager
+    {
+        long UserId { get; }
+        string RealName { get; }
+        long ProjectId { get; }
+        long OwnerId { get; }
+        T GetValue<T>(string claimType);
+    }
+
+    /// <inheritdoc/>
+    public class UserManager(IHttpContextAccessor accessor) : IUserManager
+    {
+        public long UserId => GetValue<long>(nameof(UserId));
+        public string RealName => GetValue<string>(nameof(RealName));
+        public long ProjectId => GetValue<long>(nameof(ProjectId));
+        public long OwnerId => GetValue<long>(nameof(OwnerId));
+
+        /// <summary>The claim's value, or the type's default when the claim is missing.</summary>
+        public T GetValue<T>(string claimType)
+        {
+            var value = accessor.HttpContext?.User.FindFirstValue(claimType);
+            return string.IsNullOrEmpty(value) ? default : (T)Convert.ChangeType(value, typeof(T));
+        }
+    }
+}

@@ -284,6 +284,22 @@ public class Orders : IProjectId, IEntity, IOwnerId, IDataEntity, IBaseId, Furio
     public virtual int VerifyStatus { get; set; }
 
     /// <summary>
+    /// 状态
+    /// </summary>
+    [Display(Name = "状态")]
+    [DisplayName("状态")]
+    [SugarColumn(ColumnDescription = "状态", DefaultValue = "0")]
+    public virtual int Status { get; set; }
+
+    /// <summary>
+    /// 任务状态
+    /// </summary>
+    [Display(Name = "任务状态")]
+    [DisplayName("任务状态")]
+    [SugarColumn(ColumnDescription = "任务状态", DefaultValue = "0")]
+    public virtual int TaskStatus { get; set; }
+
+    /// <summary>
     /// 生产经理Id
     /// </summary>
     [Display(Name = "生产经理Id")]

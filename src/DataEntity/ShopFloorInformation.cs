@@ -103,6 +103,21 @@ namespace RenneVik.CBP.DataEntity
         public virtual bool IsDisabled { get; set; }
 
         /// <summary>
+        /// 材料类别
+        /// </summary>
+        [DisplayName("材料类别"), Display(Name = "材料类别")]
+        [SugarColumn(ColumnDescription = "材料类别", DefaultValue = "0")]
+        public virtual int MaterialCategory { get; set; }
+
+        /// <summary>
+        /// 显示名称
+        /// </summary>
+        [DisplayName("显示名称"), Display(Name = "显示名称")]
+        [SugarColumn(ColumnDescription = "显示名称", DefaultValue = "", Length = 800)]
+        [MaxLength(800)]
+        public virtual string DisplayName { get; set; }
+
+        /// <summary>
         /// 创建人
         /// </summary>
         [DisplayName("创建人"), Display(Name = "创建人")]

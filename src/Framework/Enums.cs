@@ -47,3 +47,9 @@ public enum ApplyStatus
     Completed = 1,
     Review_Failed = 2,
 }
+
+/// <summary>Material categories of the warehouse.</summary>
+public enum MaterialCategory
+{
+    [Description("骨料")] AggregateCategory = 1,
+}

@@ -53,6 +53,20 @@ namespace RenneVik.Request
 
 namespace RenneVik
 {
+    /// <summary>A key and its value.</summary>
+    public class KeyValue<TKey, TValue>
+    {
+        public TKey Key { get; set; }
+        public TValue Value { get; set; }
+    }
+
+    /// <summary>A value and its text.</summary>
+    public class ValueText<TValue, TText>
+    {
+        public TValue Value { get; set; }
+        public TText Text { get; set; }
+    }
+
     /// <summary>The result of a sync, published back to its sender.</summary>
     public class SyncResult
     {

@@ -1,0 +1,16 @@
+namespace RenneVik.CBP.Request;
+
+/// <summary>订单状态变更记录</summary>
+public class SetStatusChangeRequest
+{
+    /// <summary>订单Id</summary>
+    public long Id { get; set; }
+    /// <summary>状态</summary>
+    public int Status { get; set; }
+    /// <summary>状态名称</summary>
+    public string StatusName { get; set; }
+    /// <summary>内容</summary>
+    public string MessageStr { get; set; }
+    /// <summary>来源类型 1移动端 2PC</summary>
+    public int SourceType { get; set; }
+}

@@ -3,11 +3,10 @@
 //
 // Usage: services.AddCap(x => { x.UsePostgreSql(connStr); x.UseInProcessTransport(); });
 // Each consumer group gets one unbounded channel; a published message is copied (with its cap-msg-group header set)
-// into the channel of every group subscribed to its name (exact name, or CAP's '*' / '#' wildcards). Consumers of one
+// into the channel of every group subscribed to its name. Consumers of one
 // group compete for its messages, as on a broker queue. The hub is a singleton per service provider, nothing is static.
 #nullable enable
 using System.Collections.Concurrent;
-using System.Text.RegularExpressions;
 using System.Threading.Channels;
 using DotNetCore.CAP.Internal;
 using DotNetCore.CAP.Messages;
@@ -57,7 +56,7 @@ public sealed class InProcessMessageHub(IServiceProvider services) : IDisposable
     private sealed class Group
     {
         public readonly Channel<TransportMessage> Channel = System.Threading.Channels.Channel.CreateUnbounded<TransportMessage>();
-        public readonly ConcurrentDictionary<string, Regex?> Topics = new(StringComparer.Ordinal);
+        public readonly ConcurrentDictionary<string, bool> Topics = new(StringComparer.Ordinal);
     }
 
     private readonly ConcurrentDictionary<string, Group> _groups = new(StringComparer.Ordinal);
@@ -69,7 +68,7 @@ public sealed class InProcessMessageHub(IServiceProvider services) : IDisposable
     {
         var g = _groups.GetOrAdd(group, _ => new Group());
         foreach (var topic in topics)
-            g.Topics.TryAdd(topic, topic.Contains('*') || topic.Contains('#') ? new Regex(Helper.WildcardToRegex(topic), RegexOptions.Singleline) : null);
+            g.Topics.TryAdd(topic, true);
     }
 
     public ChannelReader<TransportMessage> Reader(string group) => _groups.GetOrAdd(group, _ => new Group()).Channel.Reader;
@@ -83,7 +82,7 @@ public sealed class InProcessMessageHub(IServiceProvider services) : IDisposable
         var delivered = 0;
         foreach (var (groupName, g) in _groups)
         {
-            if (!g.Topics.Any(t => t.Key == name || (t.Value?.IsMatch(name) ?? false))) continue;
+            if (!g.Topics.ContainsKey(name)) continue;
             var headers = new Dictionary<string, string?>(message.Headers) { [Headers.Group] = groupName };
             if (g.Channel.Writer.TryWrite(new TransportMessage(headers, body))) delivered++;
         }

@@ -79,13 +79,8 @@ namespace Furion.FriendlyException
     [AttributeUsage(AttributeTargets.Method, AllowMultiple = true)]
     public sealed class IfExceptionAttribute : Attribute
     {
-        public IfExceptionAttribute(object errorCode, params object[] args)
-        {
-            ErrorCode = errorCode;
-            Args = args;
-        }
+        public IfExceptionAttribute(object errorCode, params object[] args) => ErrorCode = errorCode;
         public object ErrorCode { get; }
-        public object[] Args { get; }
         public string ErrorMessage { get; set; }
     }
 

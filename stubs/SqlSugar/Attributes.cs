@@ -39,7 +39,7 @@ public sealed class Tenant : Attribute
 
 public enum OrderByType { Asc, Desc }
 
-public enum DateType { Year, Month, Day, Hour, Minute, Second }
+public enum DateType { Hour }
 
 /// <summary>A value filled in by an async call (the total of ToPageListAsync).</summary>
 public class RefAsync<T>

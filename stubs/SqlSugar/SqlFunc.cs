@@ -4,22 +4,8 @@ namespace SqlSugar;
 /// <summary>SQL functions for query lambdas, run as plain C# over the loaded rows.</summary>
 public static class SqlFunc
 {
-    /// <summary>Whole units elapsed from a to b (negative when b is earlier).</summary>
-    public static int SqlDateDiff(DateType type, DateTime a, DateTime b)
-    {
-        var months = (b.Year - a.Year) * 12 + b.Month - a.Month;
-        if (a.AddMonths(months) > b) months--;
-        var span = b - a;
-        return type switch
-        {
-            DateType.Year => (int)Math.Floor(months / 12.0),
-            DateType.Month => months,
-            DateType.Day => (int)Math.Floor(span.TotalDays),
-            DateType.Hour => (int)Math.Floor(span.TotalHours),
-            DateType.Minute => (int)Math.Floor(span.TotalMinutes),
-            _ => (int)Math.Floor(span.TotalSeconds),
-        };
-    }
+    /// <summary>Whole hours elapsed from a to b (negative when b is earlier).</summary>
+    public static int SqlDateDiff(DateType type, DateTime a, DateTime b) => (int)Math.Floor((b - a).TotalHours);
 
     /// <summary>Same calendar day.</summary>
     public static bool DateIsSame(DateTime date1, DateTime date2) => date1.Date == date2.Date;

@@ -389,6 +389,96 @@ public class Orders : IProjectId, IEntity, IOwnerId, IDataEntity, IBaseId, Furio
     [DisplayName("已配送数量")]
     public virtual decimal DeliveredNumber { get; set; }
 
+    /// <summary>
+    /// 要求到货时间
+    /// </summary>
+    [SugarColumn(ColumnDescription = "要求到货时间")]
+    public virtual DateTime RequiredTime { get; set; }
+
+    /// <summary>
+    /// 订单来源
+    /// </summary>
+    [SugarColumn(ColumnDescription = "订单来源")]
+    public virtual int OrderSource { get; set; }
+
+    /// <summary>
+    /// 下单人账号
+    /// </summary>
+    [SugarColumn(ColumnDescription = "下单人账号")]
+    public virtual string Account { get; set; }
+
+    /// <summary>
+    /// 送货人姓名
+    /// </summary>
+    [SugarColumn(ColumnDescription = "送货人姓名")]
+    public virtual string ConsignorName { get; set; }
+
+    /// <summary>
+    /// 送货人电话
+    /// </summary>
+    [SugarColumn(ColumnDescription = "送货人电话")]
+    public virtual string ConsignorPhone { get; set; }
+
+    /// <summary>
+    /// 是否超量
+    /// </summary>
+    [SugarColumn(ColumnDescription = "是否超量")]
+    public virtual bool IsIncrease { get; set; }
+
+    /// <summary>
+    /// 发车状态
+    /// </summary>
+    [SugarColumn(ColumnDescription = "发车状态")]
+    public virtual int SendCarState { get; set; }
+
+    /// <summary>
+    /// 发起审核（0未发起 1已发起 2已完成）
+    /// </summary>
+    [SugarColumn(ColumnDescription = "发起审核（0未发起 1已发起 2已完成）")]
+    public virtual int InitiateState { get; set; }
+
+    /// <summary>
+    /// 班组审批状态（2已审核）
+    /// </summary>
+    [SugarColumn(ColumnDescription = "班组审批状态（2已审核）")]
+    public virtual int TeamState { get; set; }
+
+    /// <summary>
+    /// 混凝土标号
+    /// </summary>
+    [SugarColumn(ColumnDescription = "混凝土标号")]
+    public virtual long ConcreteLabel { get; set; }
+
+    /// <summary>
+    /// 卸料方式
+    /// </summary>
+    [SugarColumn(ColumnDescription = "卸料方式")]
+    public virtual string UnLoadingMethod { get; set; }
+
+    /// <summary>
+    /// 提货状态
+    /// </summary>
+    [SugarColumn(ColumnDescription = "提货状态")]
+    public virtual int PickUpState { get; set; }
+
+    /// <summary>
+    /// 提货时间
+    /// </summary>
+    [SugarColumn(ColumnDescription = "提货时间", IsNullable = true)]
+    public virtual DateTime? PickUpTime { get; set; }
+
+    /// <summary>
+    /// 订单数量
+    /// </summary>
+    [SugarColumn(ColumnDescription = "订单数量", IsNullable = true)]
+    public virtual decimal? OrdersQuantity { get; set; }
+
+    /// <summary>
+    /// 距要求到货时间的小时数（查询时计算，不存储）
+    /// </summary>
+    [SugarColumn(IsIgnore = true)]
+    public virtual int Date { get; set; }
+
     #endregion
 
 

@@ -98,6 +98,40 @@ public static class QueryableExtensions
         return string.IsNullOrEmpty(field) ? query : query.OrderBy($"{prefix}{field} {(desc ? "desc" : "asc")}");
     }
 
+    /// <summary>The given page of the query.</summary>
+    public static async Task<IPagedList<T>> ToPagedListAsync<T>(this SugarQueryable<T> query, int page, int pageSize, CancellationToken cancellationToken = default)
+    {
+        RefAsync<int> total = 0;
+        var items = await query.ToPageListAsync(page, pageSize, total, cancellationToken);
+        return new PagedList<T> { Items = items, Page = page, PageSize = pageSize, Total = total };
+    }
+
+    /// <summary>The request's page of the query.</summary>
+    public static Task<IPagedList<T>> ToPagedListAsync<T>(this SugarQueryable<T> query, PageRequest request, CancellationToken cancellationToken = default) =>
+        query.ToPagedListAsync(request.Page, request.Size, cancellationToken);
+
+    /// <summary>The query without the global filters (this data access defines none).</summary>
+    public static SugarQueryable<T> ClearFilter<T>(this SugarQueryable<T> query, bool clear) => query;
+
+    /// <summary>The rows of the query; the flag asks for them without the global filters, which this data access does not have.</summary>
+    public static Task<List<T>> ToListAsync<T>(this SugarQueryable<T> query, bool clearFilter, CancellationToken cancellationToken = default) =>
+        query.ToListAsync(cancellationToken);
+
+    /// <summary>Fills a computed property of each row from an expression over the row, so later filters and orders can use it.</summary>
+    public static SugarQueryable<T> EntityProject<T, TValue>(this SugarQueryable<T> query, Expression<Func<T, TValue>> property, Expression<Func<T, TValue>> value)
+    {
+        var target = (System.Reflection.PropertyInfo)((MemberExpression)property.Body).Member;
+        var set = typeof(QueryableExtensions).GetMethod(nameof(Project), System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)!.MakeGenericMethod(typeof(T), typeof(TValue));
+        var row = value.Parameters[0];
+        return query.Select(Expression.Lambda<Func<T, T>>(Expression.Call(set, row, Expression.Constant(target), value.Body), row));
+    }
+
+    private static T Project<T, TValue>(T row, System.Reflection.PropertyInfo target, TValue value)
+    {
+        target.SetValue(row, value);
+        return row;
+    }
+
     /// <summary>The request's page of the query, each row mapped to TResult.</summary>
     public static async Task<IPagedList<TResult>> ToPagedListAsync<TEntity, TResult>(this SugarQueryable<TEntity> query, PageRequest request, CancellationToken cancellationToken = default)
     {

@@ -53,3 +53,45 @@ public enum MaterialCategory
 {
     [Description("骨料")] AggregateCategory = 1,
 }
+
+/// <summary>The state of an order (Orders.TableState).</summary>
+public enum CbpOrdersStatus
+{
+    [Description("已撤单")] CBP_SHUTDOWN = -1,
+    [Description("待审核")] CBP_PENDING = 0,
+    CBP_ORDER = CBP_PENDING,
+    [Description("生产中")] CBP_LOADED_TABLE = 1,
+    [Description("配送中")] CBP_START = 2,
+    [Description("已完成")] CBP_FINISHED = 3,
+    [Description("已补单")] CBP_REFELLED = 7,
+}
+
+/// <summary>The review state of an order (Orders.VerifyStatus): 0 not reviewed, 1 reviewed, 6 revoked.</summary>
+public enum CbpOrderVerifyStatus
+{
+    CBP_PENDING = 0,
+    REVIEW = CBP_PENDING,
+    CBP_EXPIRE = 6,
+}
+
+/// <summary>Where a log entry comes from.</summary>
+public enum CbpOrderSourceType
+{
+    /// <summary>生产经理修改申请数量</summary>
+    CBP_Directive = 0,
+    /// <summary>PC</summary>
+    CBP_WebSite = 2,
+}
+
+/// <summary>The kind of an order.</summary>
+public enum CbpOrdersType
+{
+    [Display(Name = "内部订单")] InnerOrder = 0,
+}
+
+/// <summary>Notification types.</summary>
+public enum NotifyType
+{
+    /// <summary>超量补单提醒</summary>
+    CBP_Excessive_Distributor_Reminder = 7005,
+}

@@ -1,4 +1,6 @@
+using System.Reflection;
 using RenneVik.Enums;
+using RenneVik.Models;
 
 namespace RenneVik.Models
 {
@@ -9,6 +11,8 @@ namespace RenneVik.Models
         int Page { get; }
         int PageSize { get; }
         int Total { get; }
+        /// <summary>The same rows as Items.</summary>
+        List<T> Rows => Items;
     }
 
     /// <inheritdoc/>
@@ -67,6 +71,9 @@ namespace RenneVik
         public TText Text { get; set; }
     }
 
+    /// <summary>A value and its text.</summary>
+    public class ValueText<TValue> : ValueText<TValue, string> { }
+
     /// <summary>The result of a sync, published back to its sender.</summary>
     public class SyncResult
     {
@@ -111,5 +118,71 @@ namespace RenneVik.Extensions
     {
         /// <summary>True when the object is not null.</summary>
         public static bool HasVal(this object value) => value != null;
+        /// <summary>True for an id above 0.</summary>
+        public static bool HasVal(this long value) => value > 0;
+        public static bool HasVal(this int value) => value > 0;
+        public static bool HasVal(this string value) => !string.IsNullOrWhiteSpace(value);
+        public static bool HasVal(this DateTime? value) => value.HasValue && value.Value != default;
+        /// <summary>True when the sequence has an element.</summary>
+        public static bool HasVal<T>(this IEnumerable<T> value) => value != null && value.Any();
+        /// <summary>True when the page has a row.</summary>
+        public static bool HasVal<T>(this IPagedList<T> value) => value?.Items != null && value.Items.Count > 0;
+        public static bool IsEmpty(this string value) => string.IsNullOrWhiteSpace(value);
+        public static bool IsEmpty(this DateTime? value) => !value.HasValue;
+        /// <summary>The enum's number, or the string's number (0 when it is none).</summary>
+        public static int ToInt(this Enum value) => Convert.ToInt32(value);
+        public static int ToInt(this string value) => int.TryParse(value, out var i) ? i : 0;
+        public static long ToLong(this int value) => value;
+        /// <summary>The characters from begin up to (not including) end.</summary>
+        public static string substring(this string value, int begin, int end) => value.Substring(begin, end - begin);
+        public static int length(this string value) => value.Length;
+        /// <summary>The [Description] of the enum's member, else its name.</summary>
+        public static string GetDescription(this Enum value) => Field(value)?.GetCustomAttribute<DescriptionAttribute>()?.Description ?? value.ToString();
+        /// <summary>The [Display] name of the enum's member, else its name.</summary>
+        public static string GetDisplayName(this Enum value) => Field(value)?.GetCustomAttribute<DisplayAttribute>()?.Name ?? value.ToString();
+
+        /// <summary>The first member of the enum with the value that carries a description, else the first with the value.</summary>
+        private static FieldInfo Field(Enum value)
+        {
+            var fields = value.GetType().GetFields(BindingFlags.Public | BindingFlags.Static).Where(f => Equals(f.GetValue(null), value)).ToList();
+            return fields.FirstOrDefault(f => f.IsDefined(typeof(DescriptionAttribute)) || f.IsDefined(typeof(DisplayAttribute))) ?? fields.FirstOrDefault();
+        }
+    }
+}
+
+namespace RenneVik.Utilities
+{
+    public static class FastHelper
+    {
+        /// <summary>True when the sequence has an element.</summary>
+        public static bool IsNotEmpty<T>(IEnumerable<T> value) => value != null && value.Any();
+    }
+}
+
+namespace RenneVik.Caching
+{
+    /// <summary>A cache of values by key.</summary>
+    public interface ICache
+    {
+        Task<T> RetrieveAsync<T>(string key, CancellationToken cancellationToken = default);
+        Task StoreAsync<T>(string key, T value, CancellationToken cancellationToken = default);
+        Task<bool> RemoveAsync(string key, CancellationToken cancellationToken = default);
+    }
+
+    /// <summary>The cache in this process's memory.</summary>
+    public class MemoryCache : ICache, Furion.DependencyInjection.ISingleton
+    {
+        private readonly System.Collections.Concurrent.ConcurrentDictionary<string, object> _values = new();
+
+        public Task<T> RetrieveAsync<T>(string key, CancellationToken cancellationToken = default) =>
+            Task.FromResult(_values.TryGetValue(key, out var value) && value is T t ? t : default);
+
+        public Task StoreAsync<T>(string key, T value, CancellationToken cancellationToken = default)
+        {
+            _values[key] = value;
+            return Task.CompletedTask;
+        }
+
+        public Task<bool> RemoveAsync(string key, CancellationToken cancellationToken = default) => Task.FromResult(_values.TryRemove(key, out _));
     }
 }

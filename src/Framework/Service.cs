@@ -2,6 +2,7 @@ using System.Security.Claims;
 using Furion.DependencyInjection;
 using Furion.DynamicApiController;
 using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.Mvc;
 using RenneVik.Authentification;
 
 namespace RenneVik.Service
@@ -18,6 +19,10 @@ namespace RenneVik.Service
 
         /// <summary>The signed-in user.</summary>
         protected IUserManager User => _provider.GetRequiredService<IUserManager>();
+
+        /// <summary>A file download of the stream.</summary>
+        protected FileResult File(Stream stream, string contentType, string fileDownloadName) =>
+            new FileStreamResult(stream, contentType) { FileDownloadName = fileDownloadName };
     }
 }
 
@@ -30,6 +35,9 @@ namespace RenneVik.Authentification
         string RealName { get; }
         long ProjectId { get; }
         long OwnerId { get; }
+        long TeamId { get; }
+        string Role { get; }
+        string ProjectName { get; }
         T GetValue<T>(string claimType);
     }
 
@@ -40,6 +48,9 @@ namespace RenneVik.Authentification
         public string RealName => GetValue<string>(nameof(RealName));
         public long ProjectId => GetValue<long>(nameof(ProjectId));
         public long OwnerId => GetValue<long>(nameof(OwnerId));
+        public long TeamId => GetValue<long>(nameof(TeamId));
+        public string Role => GetValue<string>(nameof(Role));
+        public string ProjectName => GetValue<string>(nameof(ProjectName));
 
         /// <summary>The claim's value, or the type's default when the claim is missing.</summary>
         public T GetValue<T>(string claimType)

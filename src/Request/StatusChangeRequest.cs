@@ -13,4 +13,6 @@ public class SetStatusChangeRequest
     public string MessageStr { get; set; }
     /// <summary>来源类型 1移动端 2PC</summary>
     public int SourceType { get; set; }
+    /// <summary>操作人</summary>
+    public string CreateName { get; set; }
 }

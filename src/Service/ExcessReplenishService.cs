@@ -89,7 +89,7 @@ namespace RenneVik.CBP.Service
             //查询订单数据
             IOrdersService ordersService = _provider.GetService<IOrdersService>();
             OrdersResponse? ordersResponse = await ordersService.GetAsync(new KeyOrdersRequest() { Id = request.Id }, cancellationToken);
-            if (!ordersResponse.HasVal() && ordersResponse.IsStandby)
+            if (!ordersResponse.HasVal() || ordersResponse.IsStandby)
             {
                 throw Oops.Oh(ErrorCode.D5102);
             }

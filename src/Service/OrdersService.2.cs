@@ -1,4 +1,3 @@
-using Microsoft.OpenApi.Extensions;
 
 namespace RenneVik.CBP.Service;
 

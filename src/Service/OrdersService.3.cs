@@ -2,7 +2,6 @@ using DotNetCore.CAP;
 using Mapster;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc;
-using Microsoft.OpenApi;
 using RenneVik.CBP.DataEntity;
 
 namespace RenneVik.CBP.Service;
@@ -274,8 +273,8 @@ public partial class OrdersService : BaseService, IOrdersService
     /// <param name="cancellationToken"></param>
     /// <returns></returns>
     [DisplayName("获取需求表Order分页列表")]
-    [ApiDescriptionSettings(Name = "page"), HttpPost]
-    public virtual async Task<IPagedList<OrdersItemResponse>> PageAsync(PageOrdersRequest request, CancellationToken cancellationToken = default)
+    [ApiDescriptionSettings(Name = "OwnerPage"), HttpPost]
+    public virtual async Task<IPagedList<OrdersItemResponse>> OwnerPageAsync(PageOrdersRequest request, CancellationToken cancellationToken = default)
     {
         var query = _repository.AsQueryable()
             .Where(t => t.ProjectId == User.ProjectId && t.OwnerId == User.OwnerId);

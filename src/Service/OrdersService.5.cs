@@ -12,16 +12,7 @@ using RenneVik.CBP.Response;
 using Furion.DependencyInjection;
 using Furion.DynamicApiController;
 using RenneVik.DataAccess.SqlSugar;
-using RenneVik.CAP.Abstraction;
-using RenneVik.Message.DataEntity;
 using RenneVik.Authentification;
-using RenneVik.CBP.Abstraction;
-using RenneVik.HardCost.Abstraction;
-using RenneVik.CBP.CommonServices;
-using RenneVik.CBP.Abstractions;
-using RenneVik.CBP.Enums;
-using RenneVik.HardCost.DataEntity;
-using RenneVik.Message.Abstraction;
 using RenneVik.DataAccess;
 using RenneVik.Warehouse.Abstraction;
 
@@ -40,8 +31,8 @@ namespace RenneVik.CBP.Service
         /// <param name="request">请求参数</param>
         /// <param name="cancellationToken"></param>
         /// <returns></returns>
-        [Method("Page"), Description("分页查询需求表Order")]
-        public async Task<IPagedList<PageOrdersItemResponse>> Page(PageOrdersRequest request, CancellationToken cancellationToken = default)
+        [Description("分页查询需求表Order")]
+        public async Task<IPagedList<PageOrdersItemResponse>> ExcessPageAsync(PageOrdersRequest request, CancellationToken cancellationToken = default)
         {
             // ToPageListAsync writes the total count of matching rows into this ref, not just the
             // count for the current page.

@@ -2,7 +2,6 @@ using System;
 using System.Threading;
 using Microsoft.AspNetCore.Mvc;
 using SqlSugar;
-using RenneVik.CBP.Abstraction;
 using RenneVik.CBP.DataEntity;
 using RenneVik.CBP.Response;
 

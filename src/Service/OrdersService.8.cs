@@ -3,15 +3,9 @@ using Microsoft.Extensions.DependencyInjection;
 using MiniExcelLibs;
 using SqlSugar;
 using RenneVik.Caching;
-using RenneVik.CBP.Abstraction;
-using RenneVik.CBP.Abstraction.Request;
 using RenneVik.CBP.DataEntity;
-using RenneVik.CBP.Distribute.Abstraction;
-using RenneVik.CBP.Material.Abstraction;
-using RenneVik.CBP.Material.Abstraction.Request;
 using RenneVik.CBP.Request;
 using RenneVik.CBP.Response;
-using RenneVik.CBP.Service.Services.Orders.Strategy;
 using RenneVik.Enums;
 using RenneVik.Models;
 using RenneVik.Utilities;
@@ -21,9 +15,6 @@ namespace RenneVik.CBP.Service;
 /// <summary>
 /// 需求表Order服务类
 /// </summary>
-[Description("需求表Order服务类")]
-[DisplayName("需求表Order服务类")]
-[ApiDescriptionSettings("CBP", Module = "cbp")]
 public partial class OrdersService : BaseService, IOrdersService
 {
     /// <summary>
@@ -49,7 +40,8 @@ public partial class OrdersService : BaseService, IOrdersService
             && request.OrderType <= 0
             && request.TableState < -1
             && request.OrderCode.IsEmpty()
-            && request.CreateTime.IsEmpty())
+            && request.CreateTime.IsEmpty()
+            && request.OrderMonth == null)
         {
             // Resolving the cache is optional. When no ICache is registered, the query runs every
             // time and nothing is stored.
@@ -76,9 +68,10 @@ public partial class OrdersService : BaseService, IOrdersService
                                .WhereIF(request.ApplicantId > 0, o => o.ApplicantId == request.ApplicantId)
                                .WhereIF(request.TableUsersName.HasVal(), o => o.TableUsersName == request.TableUsersName || o.TableUsersId.ToString() == request.TableUsersName)
                                .WhereIF(request.OrderType > 0, o => o.ProjectId == request.OrderType)
-                               .WhereIF(request.TableState >= -1, o => o.TableState == request.TableState)
+                               .WhereIF(request.TableState >= -1, o => o.TableState == request.TableState || (request.TableState == 1 && o.TableState == 2))
                                .WhereIF(request.OrderCode.HasVal(), o => o.OrderCode == request.OrderCode)
                                .WhereIF(request.CreateTime.HasVal(), o => o.CreateTime.ToString("yyyyMMdd") == request.CreateTime.Value.ToString("yyyyMMdd"))
+                               .WhereIF(request.OrderMonth != null, o => o.CreateTime.ToString("yyyy-MM") == request.OrderMonth.Value.ToString("yyyy-MM"))
                                .Select((o, m) => new PageOrdersItemResponse()
                                {
                                    Id = o.Id,

@@ -279,7 +279,7 @@ public partial class OrdersService : BaseService, IOrdersService
             .ConfigureAwait(false);
 
         string _tempPath = Path.Combine(_env.WebRootPath, "template", "cbpApplyFlowTemplate.xlsx");
-        if (!File.Exists(_tempPath))
+        if (!System.IO.File.Exists(_tempPath))
         {
             throw Oops.Oh(L.Get("Excel_Template_Not_Exists", "{0}模板未配置，请联系管理员处理"), "混凝土申领订单信息表");
         }
@@ -437,7 +437,7 @@ public partial class OrdersService : BaseService, IOrdersService
     public async Task<FileResult> ExportOrderProductionAsync([Required] PageClaimReceiptRequest request, CancellationToken cancellationToken = default)
     {
         string _tempPath = Path.Combine(_env.WebRootPath, "template", "cbpApplyFlowTemplate.xlsx");
-        if (!File.Exists(_tempPath))
+        if (!System.IO.File.Exists(_tempPath))
         {
             throw Oops.Oh(string.Format(L.Get("Excel_Template_Not_Exists", "{0}模板未配置，请联系管理员处理"), "生产物料"));
         }

@@ -9,6 +9,7 @@ using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.AspNetCore.TestHost;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
 using Microsoft.IdentityModel.JsonWebTokens;
 using Microsoft.IdentityModel.Tokens;
 using Npgsql;
@@ -23,6 +24,7 @@ public sealed class AppFixture : WebApplicationFactory<Program>, IAsyncLifetime
     private string _adminConnection;
 
     public HttpClient Client { get; private set; }
+    public NotificationLog Notifications { get; } = new();
     public static JsonSerializerOptions Json { get; } = new(JsonSerializerDefaults.Web);
 
     public async Task InitializeAsync()
@@ -45,7 +47,7 @@ public sealed class AppFixture : WebApplicationFactory<Program>, IAsyncLifetime
     protected override void ConfigureWebHost(Microsoft.AspNetCore.Hosting.IWebHostBuilder builder)
     {
         builder.UseSetting("ConnectionStrings:Default", new NpgsqlConnectionStringBuilder(_adminConnection) { Database = _database }.ConnectionString);
-        builder.ConfigureTestServices(services => services.AddSingleton<ISyncResultProbe, SyncResultProbe>());
+        builder.ConfigureTestServices(services => services.AddSingleton<ISyncResultProbe, SyncResultProbe>().AddSingleton<ILoggerProvider>(Notifications));
     }
 
     public static string Token(string key, params (string Type, string Value)[] claims) => new JsonWebTokenHandler().CreateToken(new SecurityTokenDescriptor
@@ -105,4 +107,25 @@ public class SyncResultProbe : ISyncResultProbe, ICapSubscribe
 
     [CapSubscribe(AppFixture.ResultTopic)]
     public void OnResult(SyncResult result) => Received.Enqueue(result);
+}
+
+/// <summary>The notifications the notification stand-in writes to the log.</summary>
+public sealed class NotificationLog : ILoggerProvider
+{
+    public ConcurrentQueue<string> Lines { get; } = new();
+
+    public ILogger CreateLogger(string categoryName) => categoryName.EndsWith("NotificationClient") ? new Logger(Lines) : Microsoft.Extensions.Logging.Abstractions.NullLogger.Instance;
+
+    public void Dispose() { }
+
+    /// <summary>Waits until a notification of the type reaches the user.</summary>
+    public Task<bool> SentAsync(int type, long userId) =>
+        AppFixture.EventuallyAsync(() => Task.FromResult(Lines.Any(l => l.StartsWith($"Notification {type} to user {userId} "))), sent => sent);
+
+    private sealed class Logger(ConcurrentQueue<string> lines) : ILogger
+    {
+        public IDisposable BeginScope<TState>(TState state) => null;
+        public bool IsEnabled(LogLevel logLevel) => true;
+        public void Log<TState>(LogLevel logLevel, EventId eventId, TState state, Exception exception, Func<TState, Exception, string> formatter) => lines.Enqueue(formatter(state, exception));
+    }
 }

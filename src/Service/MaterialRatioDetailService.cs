@@ -11,7 +11,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using RenneVik.CAP;
-using RenneVik.CBP.Abstraction;
 using RenneVik.CBP.DataEntity;
 using RenneVik.CBP.Request;
 using RenneVik.CBP.Response;
@@ -80,7 +79,7 @@ public class MaterialRatioDetailService : IDynamicApiController, IMaterialRatioD
     {
         //新增更改请特别关注【Define】与【Reference】，避免分类特性不一样，或者关联对象造成的查询错误
         var query = _repository.AsQueryable()
-                                .Where(x => ids.Contains(x.Id))
+                                .Where(x => ids.Contains(x.HostId))
                                 .Select<MaterialRatioDetailItemResponse>();
 
         return await query.ToListAsync(cancellationToken);

@@ -110,6 +110,18 @@ namespace RenneVik.CBP.DataEntity
             [DisplayName("物料类型（0：全部；1：人工；2：自动站）")]
             [SugarColumn(ColumnDescription = "物料类型（0：全部；1：人工；2：自动站）", DefaultValue = "1")]
             public Int32 Type { get; set; } 
+
+            /// <summary>
+            /// 色卡ID
+            /// </summary>
+            [SugarColumn(ColumnDescription = "色卡ID")]
+            public virtual long ColorCardId { get; set; }
+
+            /// <summary>
+            /// 标准数量
+            /// </summary>
+            [SugarColumn(ColumnDescription = "标准数量")]
+            public virtual decimal StandardQuantitiy { get; set; }
             #region 基类字段
         /// <summary>
         /// 创建人(插入和修改时自动赋值 为了避免第三方接入系统,注释掉 IF_NOT_EXIST 替换 OnlyIgnoreUpdate)

@@ -474,6 +474,24 @@ public class Orders : IProjectId, IEntity, IOwnerId, IDataEntity, IBaseId, Furio
     public virtual decimal? OrdersQuantity { get; set; }
 
     /// <summary>
+    /// 色号ID
+    /// </summary>
+    [SugarColumn(ColumnDescription = "色号ID")]
+    public virtual long ColorNumberId { get; set; }
+
+    /// <summary>
+    /// 生产数量
+    /// </summary>
+    [SugarColumn(ColumnDescription = "生产数量")]
+    public virtual decimal Number { get; set; }
+
+    /// <summary>
+    /// 已出数量
+    /// </summary>
+    [SugarColumn(ColumnDescription = "已出数量")]
+    public virtual decimal OutNumber { get; set; }
+
+    /// <summary>
     /// 距要求到货时间的小时数（查询时计算，不存储）
     /// </summary>
     [SugarColumn(IsIgnore = true)]

@@ -59,6 +59,36 @@ public class ProductionBatch:IDataEntity, IBaseId, IEntity, Furion.DatabaseAcces
 	public virtual decimal Number { get; set; }
 
 	/// <summary>
+	/// 物料名称
+	/// </summary>
+	[SugarColumn(ColumnDescription = "物料名称")]
+	public virtual string Materialname { get; set; }
+
+	/// <summary>
+	/// 材料规格
+	/// </summary>
+	[SugarColumn(ColumnDescription = "材料规格")]
+	public virtual string Specification { get; set; }
+
+	/// <summary>
+	/// 物料颜色
+	/// </summary>
+	[SugarColumn(ColumnDescription = "物料颜色")]
+	public virtual string Color { get; set; }
+
+	/// <summary>
+	/// 物料编码
+	/// </summary>
+	[SugarColumn(ColumnDescription = "物料编码")]
+	public virtual string MaterialNum { get; set; }
+
+	/// <summary>
+	/// 批次数量
+	/// </summary>
+	[SugarColumn(ColumnDescription = "批次数量")]
+	public virtual decimal BatchQuantity { get; set; }
+
+	/// <summary>
 	/// 创建人
 	/// </summary>
 	[SugarColumn(ColumnDescription = "创建人", DefaultValue ="0", IsOnlyIgnoreUpdate = true)]

@@ -128,6 +128,36 @@ public class RawMaterialRrequisition:IDataEntity, IBaseId, IEntity, Furion.Datab
 	public virtual DateTime TableDeliveryTime { get; set; }
 
 	/// <summary>
+	/// 搅拌站项目ID
+	/// </summary>
+	[SugarColumn(ColumnDescription = "搅拌站项目ID")]
+	public virtual long StirPlantId { get; set; }
+
+	/// <summary>
+	/// 物料分类ID
+	/// </summary>
+	[SugarColumn(ColumnDescription = "物料分类ID", IsNullable = true)]
+	public virtual long? TableItemTypeId { get; set; }
+
+	/// <summary>
+	/// 物料名称
+	/// </summary>
+	[SugarColumn(ColumnDescription = "物料名称")]
+	public virtual string TableItemName { get; set; }
+
+	/// <summary>
+	/// 状态
+	/// </summary>
+	[SugarColumn(ColumnDescription = "状态", IsNullable = true)]
+	public virtual int? Status { get; set; }
+
+	/// <summary>
+	/// 数量
+	/// </summary>
+	[SugarColumn(ColumnDescription = "数量")]
+	public virtual decimal TableNumber { get; set; }
+
+	/// <summary>
 	/// Creator and creation time are ignored on updates, so they keep the values written on insert;
 	/// set them before the first save.
 	/// </summary>

@@ -20,3 +20,10 @@ public abstract class BaseCapSubscribe<TService>(IServiceScopeFactory scopeFacto
         await action(scope.ServiceProvider.GetRequiredService<TService>());
     }
 }
+
+/// <summary>Topics of other services of the product.</summary>
+public static class CAPConfig
+{
+    /// <summary>The warehouse's topic for material use applications (a list of AddApplyRequest).</summary>
+    public const string Topic_Warehouse_UseApply = "RenneVik.Warehouse.UseApply:Add";
+}

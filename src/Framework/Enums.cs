@@ -61,9 +61,60 @@ public enum CbpOrdersStatus
     [Description("待审核")] CBP_PENDING = 0,
     CBP_ORDER = CBP_PENDING,
     [Description("生产中")] CBP_LOADED_TABLE = 1,
+    InProduction = CBP_LOADED_TABLE,
     [Description("配送中")] CBP_START = 2,
     [Description("已完成")] CBP_FINISHED = 3,
+    Completed = CBP_FINISHED,
     [Description("已补单")] CBP_REFELLED = 7,
+}
+
+/// <summary>The state of a scheduling (Scheduling.Status): 1 producing, 2 delivering, 3 done.</summary>
+public enum CbpSchedulingStatus
+{
+    Scheduled = 1,
+    OverCompleted = 3,
+    /// <summary>A source scheduling whose whole quantity went to other workshops.</summary>
+    转产中 = 4,
+    /// <summary>A scheduling a transfer creates: it is produced and delivered like a scheduled one.</summary>
+    转产单 = Scheduled,
+}
+
+/// <summary>Delivery state of a scheduling.</summary>
+public enum DeliveryStatus
+{
+    Produced = 1,
+    Transportation = 2,
+}
+
+/// <summary>Completion state of a scheduling and its ship lots.</summary>
+public enum SchedulingStatus
+{
+    Processing3 = 3,
+}
+
+/// <summary>Order states that deliveries log and set.</summary>
+public enum OrderStatus
+{
+    Production = 1,
+    Processing2 = 2,
+    Ongoing = Processing2,
+    Processing3 = 3,
+}
+
+/// <summary>The kind of a status log: 1 status (timeline), 2 operation.</summary>
+public enum SourceType
+{
+    常规操作 = 1,
+    自动生成 = 2,
+    /// <summary>The log status of a transfer between workshops.</summary>
+    OrderForm = 4,
+}
+
+/// <summary>Who a delivery log is for: 1 the order, 2 the plant.</summary>
+public enum EnumSourceType
+{
+    Orders = 1,
+    Factory = 2,
 }
 
 /// <summary>The review state of an order (Orders.VerifyStatus): 0 not reviewed, 1 reviewed, 6 revoked.</summary>

@@ -125,6 +125,8 @@ namespace RenneVik.Extensions
         public static bool HasVal(this DateTime? value) => value.HasValue && value.Value != default;
         /// <summary>True when the sequence has an element.</summary>
         public static bool HasVal<T>(this IEnumerable<T> value) => value != null && value.Any();
+        /// <summary>True when the entity is not null.</summary>
+        public static bool HasVal<T>(this T value) where T : class, RenneVik.Attributes.IDataEntity => value != null;
         /// <summary>True when the page has a row.</summary>
         public static bool HasVal<T>(this IPagedList<T> value) => value?.Items != null && value.Items.Count > 0;
         public static bool IsEmpty(this string value) => string.IsNullOrWhiteSpace(value);
@@ -136,6 +138,14 @@ namespace RenneVik.Extensions
         /// <summary>The characters from begin up to (not including) end.</summary>
         public static string substring(this string value, int begin, int end) => value.Substring(begin, end - begin);
         public static int length(this string value) => value.Length;
+        /// <summary>The MD5 digest of the text, as lowercase hex.</summary>
+        public static string ToMD5(this string value) => Convert.ToHexStringLower(System.Security.Cryptography.MD5.HashData(System.Text.Encoding.UTF8.GetBytes(value ?? "")));
+        /// <summary>The message an error answers with.</summary>
+        public static string SetErrorMessage(this ErrorCode code, string message) => message;
+    }
+
+    public static class EnumExtension
+    {
         /// <summary>The [Description] of the enum's member, else its name.</summary>
         public static string GetDescription(this Enum value) => Field(value)?.GetCustomAttribute<DescriptionAttribute>()?.Description ?? value.ToString();
         /// <summary>The [Display] name of the enum's member, else its name.</summary>

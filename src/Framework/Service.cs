@@ -23,6 +23,14 @@ namespace RenneVik.Service
         /// <summary>A file download of the stream.</summary>
         protected FileResult File(Stream stream, string contentType, string fileDownloadName) =>
             new FileStreamResult(stream, contentType) { FileDownloadName = fileDownloadName };
+
+        /// <summary>The Word template filled with the model, as a .docx download.</summary>
+        protected FileResult Word(object model, string templatePath, string fileName) =>
+            File(DocumentTemplate.Fill(templatePath, model), "application/vnd.openxmlformats-officedocument.wordprocessingml.document", fileName);
+
+        /// <summary>The Word template filled with the model, as a .pdf download (font: the setting Pdf:FontFile).</summary>
+        protected FileResult Pdf(object model, string templatePath, string fileName) =>
+            File(DocumentTemplate.ToPdf(DocumentTemplate.Fill(templatePath, model), _provider.GetRequiredService<Microsoft.Extensions.Configuration.IConfiguration>()["Pdf:FontFile"]), "application/pdf", fileName);
     }
 }
 
@@ -38,6 +46,7 @@ namespace RenneVik.Authentification
         long TeamId { get; }
         string Role { get; }
         string ProjectName { get; }
+        Task<long> GetProjectIdAsync();
         T GetValue<T>(string claimType);
     }
 
@@ -51,6 +60,7 @@ namespace RenneVik.Authentification
         public long TeamId => GetValue<long>(nameof(TeamId));
         public string Role => GetValue<string>(nameof(Role));
         public string ProjectName => GetValue<string>(nameof(ProjectName));
+        public Task<long> GetProjectIdAsync() => Task.FromResult(ProjectId);
 
         /// <summary>The claim's value, or the type's default when the claim is missing.</summary>
         public T GetValue<T>(string claimType)

@@ -79,4 +79,8 @@ public class SetMaterialRatioDetailRequest
     public decimal Number { get; set; }
     /// <summary>物料类型（0：全部；1：人工；2：自动站）</summary>
     public int Type { get; set; }
+    /// <summary>色卡ID（与订单的色号对应）</summary>
+    public long ColorCardId { get; set; }
+    /// <summary>标准数量</summary>
+    public decimal StandardQuantitiy { get; set; }
 }

@@ -84,6 +84,13 @@ public class OrderItemsParamRequest : OrdersFilterRequest
     public List<long> Projects { get; set; }
     /// <summary>提货状态</summary>
     public int PickUpState { get; set; }
+    /// <summary>订单类型（项目ID）</summary>
+    public long OrderType { get; set; }
+    public long ConcreteLabelId { get; set; }
+    /// <summary>下单日期</summary>
+    public DateTime? ApplyDate { get; set; }
+    /// <summary>申请人</summary>
+    public string ApplyUserName { get; set; }
 }
 
 /// <summary>生产物料申领流水查询</summary>
@@ -93,6 +100,12 @@ public class PageClaimReceiptRequest : OrdersFilterRequest
     public long SchedulingId { get; set; }
     /// <summary>订单类型（项目ID）</summary>
     public long OrderTypeId { get; set; }
+    /// <summary>销售订单号</summary>
+    public string SoCode { get; set; }
+    /// <summary>调度单号</summary>
+    public string SchedulingNo { get; set; }
+    /// <summary>批次号</summary>
+    public string BatchNum { get; set; }
 }
 
 /// <summary>需求表Order主键</summary>
@@ -100,6 +113,10 @@ public class KeyOrdersRequest
 {
     /// <summary>主键</summary>
     public long Id { get; set; }
+    /// <summary>部位（配送单文件用）</summary>
+    public string Section { get; set; }
+    /// <summary>配送单文件格式：docx，否则pdf</summary>
+    public string Format { get; set; }
 }
 
 /// <summary>设置需求表Order</summary>
@@ -134,6 +151,12 @@ public class SetOrdersRequest
     public string ConsignorName { get; set; }
     public string ConsignorPhone { get; set; }
     public string UnLoadingMethod { get; set; }
+    /// <summary>色号ID（对应配比明细的色卡）</summary>
+    public long ColorNumberId { get; set; }
+    /// <summary>生产数量</summary>
+    public decimal Number { get; set; }
+    /// <summary>已出数量</summary>
+    public decimal OutNumber { get; set; }
 }
 
 /// <summary>提料</summary>

@@ -11,8 +11,15 @@ public class ListShopFloorInformationRequest { }
 /// <summary>车间基础信息 键请求实体</summary>
 public class KeyShopFloorInformationRequest
 {
-    /// <summary>主键</summary>
+    /// <summary>主键（数量统计时为搅拌站项目ID）</summary>
     public long Id { get; set; }
+    /// <summary>同 Id</summary>
+    [System.Text.Json.Serialization.JsonIgnore]
+    public long id { get => Id; set => Id = value; }
+    public long? tableItemTypeId { get; set; }
+    public string tableItemName { get; set; }
+    public int? status { get; set; }
+    public long? tableItemId { get; set; }
 }
 
 /// <summary>设置车间基础信息 请求实体</summary>

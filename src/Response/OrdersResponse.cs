@@ -114,10 +114,39 @@ public class PageSchedulingItemResponse : IResponse
     /// <summary>待发数量</summary>
     public decimal Remainingumber { get; set; }
     public DateTime CreateTime { get; set; }
+    /// <summary>搅拌批次（订单编号）</summary>
+    public string BatchNum { get; set; }
+    public string TableItemCode { get; set; }
+    public string TableItemName { get; set; }
+    public string ProjectName { get; set; }
+    public string TableItemUnit { get; set; }
+    public string TableUseLocation { get; set; }
+    public DateTime TableDeliveryTime { get; set; }
+    public string TableUsersName { get; set; }
+    public string TeamName { get; set; }
+    /// <summary>订单已配送数量</summary>
+    public decimal OrderSgipLotsNumber { get; set; }
+    public string Applicant { get; set; }
+    public int Status { get; set; }
+    public long RatioPlan { get; set; }
+    public string RatioPlanName { get; set; }
+    public string ConcreteLabel { get; set; }
+    /// <summary>车次</summary>
+    public int Trainnumber { get; set; }
+    public int TableState { get; set; }
+    public string TableStateName { get; set; }
+    /// <summary>排产数量</summary>
+    public decimal PcNumber { get; set; }
+    /// <summary>转产来源排产ID</summary>
+    public long TransferId { get; set; }
+    public string TransferInWorkShop { get; set; }
+    public long ProjectId { get; set; }
+    public long StirPlantId { get; set; }
+    public string OrderType { get; set; }
 }
 
-/// <summary>排产明细</summary>
-public class SchedulingResponse : IResponse
+/// <summary>排产列表项</summary>
+public class SchedulingItemResponse : IResponse
 {
     public long Id { get; set; }
     public long OwnerId { get; set; }
@@ -125,9 +154,7 @@ public class SchedulingResponse : IResponse
     public long OrderId { get; set; }
     public string SclNumber { get; set; }
     public long ProductionWorkShopId { get; set; }
-    public string ProductionWorkShop { get; set; }
     public decimal Number { get; set; }
-    public string OrderCode { get; set; }
     public long SourceId { get; set; }
     public decimal ConvertingNumber { get; set; }
     public int Status { get; set; }
@@ -136,7 +163,20 @@ public class SchedulingResponse : IResponse
     public long ModifyBy { get; set; }
     public DateTime CreateTime { get; set; }
     public DateTime ModifyTime { get; set; }
+}
+
+/// <summary>排产明细</summary>
+public class SchedulingResponse : SchedulingItemResponse
+{
+    public string ProductionWorkShop { get; set; }
+    public string OrderCode { get; set; }
     public IEnumerable<ShipLotsTableItemResponse> ShipLotsTable { get; set; }
+    /// <summary>预计数量</summary>
+    public decimal ExpectedNumber { get; set; }
+    /// <summary>生产数量</summary>
+    public decimal ProductionQunatity { get; set; }
+    /// <summary>到货数量</summary>
+    public decimal ArrivalQuantity { get; set; }
 }
 
 /// <summary>超量补单列表项</summary>
@@ -271,7 +311,22 @@ public class RawMaterialRrequisitionLevelExcelResponse : IResponse
 }
 
 /// <summary>生产物料申领流水列表项</summary>
-public class PageRawMaterialRrequisitionLevelResponse : RawMaterialRrequisitionLevelExcelResponse { }
+public class PageRawMaterialRrequisitionLevelResponse : RawMaterialRrequisitionLevelExcelResponse
+{
+    public string SchedulingNo { get; set; }
+    public string BatchNum { get; set; }
+    /// <summary>产线ID</summary>
+    public long WorkcenterId { get; set; }
+    public string SoCode { get; set; }
+    public string ProductCode { get; set; }
+    public string Productname { get; set; }
+    public string ProductSpecification { get; set; }
+    public string Materialname { get; set; }
+    public string Specification { get; set; }
+    public string Color { get; set; }
+    public string MaterialNum { get; set; }
+    public decimal BatchQuantity { get; set; }
+}
 
 /// <summary>单条超量补单</summary>
 public class ExcessReplenishResponse : ExcessReplenishItemResponse { }

@@ -28,7 +28,7 @@ namespace RenneVik.CBP.Response
         ///     配送车次
         /// </summary>
         [DisplayName("配送车次")]
-        public int DeliveryTrains { get; set; }
+        public string DeliveryTrains { get; set; }
 
         /// <summary>
         ///     运送开始时间

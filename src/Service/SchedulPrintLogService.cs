@@ -10,13 +10,10 @@ using Microsoft.AspNetCore.Mvc;
 using SqlSugar;
 using RenneVik.CAP;
 using RenneVik.Enums;
-using RenneVik.HardCost.Abstraction;
-using RenneVik.CAP.Abstraction;
 using RenneVik.CBP.DataEntity;
 using RenneVik.CBP.Request;
 using RenneVik.CBP.Response;
 using RenneVik.DataAccess.SqlSugar;
-using RenneVik.Message.Abstraction;
 using RenneVik.Request;
 using RenneVik.Warehouse.Abstraction;
 

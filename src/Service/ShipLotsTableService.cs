@@ -14,16 +14,12 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using RenneVik.CAP;
-using RenneVik.CAP.Abstraction;
-using RenneVik.CBP.Abstraction;
 using RenneVik.CBP.DataEntity;
 using RenneVik.CBP.Request;
 using RenneVik.CBP.Response;
 using RenneVik.DataAccess.SqlSugar;
 using RenneVik.Enums;
-using RenneVik.Exceptions;
 using RenneVik.Extensions;
-using RenneVik.HardCost.Abstraction;
 using RenneVik.Request;
 using RenneVik.Service;
 using RenneVik.Warehouse.Abstraction;
@@ -723,6 +719,21 @@ namespace RenneVik.CBP.Service
 
 
         #region 自定义方法
+
+        /// <summary>
+        /// 获取排产的配送批次
+        /// </summary>
+        [NonAction]
+        public async Task<IEnumerable<ShipLotsTableItemResponse>> GetListBySchId(IEnumerable<long> schedulingIds, CancellationToken cancellationToken = default) =>
+            await _repository.AsQueryable().Where(x => schedulingIds.Contains(x.SchedulingId)).Select<ShipLotsTableItemResponse>().ToListAsync(cancellationToken);
+
+        /// <summary>
+        /// 获取订单的排产的配送批次
+        /// </summary>
+        [NonAction]
+        public async Task<IEnumerable<ShipLotsTableItemResponse>> GetShipLotsTableBashByOrderIdsAsync(IEnumerable<long> orderIds, CancellationToken cancellationToken = default) =>
+            await _repository.AsQueryable().InnerJoin<Scheduling>((slt, s) => s.Id == slt.SchedulingId)
+                .Where((slt, s) => orderIds.Contains(s.OrderId)).Select<ShipLotsTableItemResponse>().ToListAsync(cancellationToken);
 
         private async Task<(bool, long)> AddAsync(SetShipLotsTableRequest request, CancellationToken cancellationToken = default)
         {

@@ -6,7 +6,6 @@ using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.DependencyInjection;
 using SqlSugar;
 using System.ComponentModel;
-using RenneVik.CBP.Abstraction;
 using RenneVik.CBP.DataEntity;
 using RenneVik.CBP.Request;
 using RenneVik.CBP.Response;
@@ -207,15 +206,13 @@ public class TransferLogService(
         foreach (var _item in _list)
         {
             // This query does not depend on the loop item and returns the same list on every pass.
-            var shopList = await _productionBatchRepository.AsQueryable().Where(t => t.TransferOut == 1)
-                .Select<ShopFloorInformationItemResponse>().ToListAsync(cancellationToken);
+            var shopList = await _provider.GetRequiredService<IShopFloorInformationService>().GetListAsync(null, cancellationToken);
             SetStatusChangeRequest statusChangeRequest = new SetStatusChangeRequest() { Id = _item.OrderId, StatusName = "转产", Status = (int)SourceType.OrderForm, CreateName = _userManager.RealName, SourceType = 2 };
-            // First throws if no workshop with TransferOut = 1 has the first request's TransferOut
-            // as its Id. The text after "向" is always empty, because nothing is ever added to the
-            // string.
+            // First throws if no workshop has the first request's TransferOut as its Id. The text
+            // after "向" is always empty, because nothing is ever added to the string.
             statusChangeRequest.MessageStr = shopList.First(t => t.Id == requestList.FirstOrDefault()?.TransferOut).Name + "向" + _transferStr.TrimEnd(',');
             IStatusChangeLogsService logsService = _provider.GetRequiredService<IStatusChangeLogsService>();
-            await logsService.SetStatusChangeAsync(statusChangeRequest, false);
+            await logsService.AddStatusChangeLogs(statusChangeRequest, false);
         }
 
         // Reports only whether the transfer logs were inserted. The follow-up schedules, the

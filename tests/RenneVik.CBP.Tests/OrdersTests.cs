@@ -62,11 +62,11 @@ public class OrdersTests(AppFixture app)
     {
         Users();
         var today = DateTime.Today.ToString("yyyyMMdd");
-        await InsertAsync(new Orders { OrderCode = today + "041" });
+        await InsertAsync(new Orders { OrderCode = today + "900" });
         var first = await PickUpAsync();
         var second = await PickUpAsync();
 
-        Assert.Equal((today + "042", today + "043"), (first.OrderCode, second.OrderCode));
+        Assert.Equal((today + "901", today + "902"), (first.OrderCode, second.OrderCode));
         Assert.Equal((0, 0, 7L, "Tester"), (first.TableState, first.VerifyStatus, first.ApplicantId, first.Applicant));
         Assert.Equal([0, 0], (await LogsAsync(first.Id)).Select(l => l.Status));
         Assert.True(await app.Notifications.SentAsync(7001, 501));

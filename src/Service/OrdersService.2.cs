@@ -17,7 +17,7 @@ public partial class OrdersService
     {
         var item = await GetOrderMessageDataAsync(id, cancellationToken).ConfigureAwait(false);
 
-        if (!item.HasVal() || !item.Users.HasVal() || item.DeliveredNumber > item.TableNumber)
+        if (!item.HasVal() || !item.Users.HasVal() || item.DeliveredNumber <= item.TableNumber)
         {
             return true;
         }

@@ -107,6 +107,12 @@ public class SyncResultProbe : ISyncResultProbe, ICapSubscribe
 
     [CapSubscribe(AppFixture.ResultTopic)]
     public void OnResult(SyncResult result) => Received.Enqueue(result);
+
+    /// <summary>The material use applications published to the warehouse.</summary>
+    public static ConcurrentQueue<List<RenneVik.Warehouse.Request.AddApplyRequest>> UseApplies { get; } = new();
+
+    [CapSubscribe(RenneVik.CAP.CAPConfig.Topic_Warehouse_UseApply)]
+    public void OnUseApply(List<RenneVik.Warehouse.Request.AddApplyRequest> applies) => UseApplies.Enqueue(applies);
 }
 
 /// <summary>The notifications the notification stand-in writes to the log.</summary>

@@ -203,7 +203,7 @@ public class OrdersTests(AppFixture app)
     {
         Users();
         var ratio = await InsertAsync(new MaterialRatio { ConcreteLabel = "C40" });
-        var order = await InsertAsync(new Orders { ProjectId = 100, StirPlantId = 300, RatioPlan = ratio.Id, TableNumber = 5, DeliveredNumber = 3, ApplicantId = 601, Applicant = "甲", TableUsersId = 602, TableUsersName = "乙" });
+        var order = await InsertAsync(new Orders { ProjectId = 100, StirPlantId = 300, RatioPlan = ratio.Id, TableNumber = 5, DeliveredNumber = 6, ApplicantId = 601, Applicant = "甲", TableUsersId = 602, TableUsersName = "乙" });
 
         Assert.True(await app.GetAsync<bool>($"{Api}/PickUpMessage/{order.Id}"));
         Assert.True(await app.GetAsync<bool>($"{Api}/SchedulingMessage/{order.Id}"));

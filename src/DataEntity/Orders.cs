@@ -492,6 +492,222 @@ public class Orders : IProjectId, IEntity, IOwnerId, IDataEntity, IBaseId, Furio
     public virtual decimal OutNumber { get; set; }
 
     /// <summary>
+    /// 呈报时间
+    /// </summary>
+    [SugarColumn(ColumnDescription = "呈报时间", IsNullable = true)]
+    public virtual DateTime? RaisedTime { get; set; }
+
+    /// <summary>
+    /// 用途
+    /// </summary>
+    [SugarColumn(ColumnDescription = "用途")]
+    public virtual string TableUseReason { get; set; }
+
+    /// <summary>
+    /// 生产计划说明
+    /// </summary>
+    [SugarColumn(ColumnDescription = "生产计划说明")]
+    public virtual string ProducePlanInfo { get; set; }
+
+    /// <summary>
+    /// 其他未送货原因
+    /// </summary>
+    [SugarColumn(ColumnDescription = "其他未送货原因")]
+    public virtual string OtherNoDeliveryReasons { get; set; }
+
+    /// <summary>
+    /// 申请人工号
+    /// </summary>
+    [SugarColumn(ColumnDescription = "申请人工号")]
+    public virtual string ApplicantNumber { get; set; }
+
+    /// <summary>
+    /// 申请日期
+    /// </summary>
+    [SugarColumn(ColumnDescription = "申请日期", IsNullable = true)]
+    public virtual DateTime? ApplicantDate { get; set; }
+
+    /// <summary>
+    /// 联系电话
+    /// </summary>
+    [SugarColumn(ColumnDescription = "联系电话")]
+    public virtual string ContactNumber { get; set; }
+
+    /// <summary>
+    /// 计划数量
+    /// </summary>
+    [SugarColumn(ColumnDescription = "计划数量")]
+    public virtual decimal PlanNumber { get; set; }
+
+    /// <summary>
+    /// 已计划数量
+    /// </summary>
+    [SugarColumn(ColumnDescription = "已计划数量")]
+    public virtual decimal PlanedNumber { get; set; }
+
+    /// <summary>
+    /// 未退数量
+    /// </summary>
+    [SugarColumn(ColumnDescription = "未退数量")]
+    public virtual decimal NotbackNumber { get; set; }
+
+    /// <summary>
+    /// 已退数量
+    /// </summary>
+    [SugarColumn(ColumnDescription = "已退数量")]
+    public virtual decimal AlreadyBackNumer { get; set; }
+
+    /// <summary>
+    /// 仓库ID
+    /// </summary>
+    [SugarColumn(ColumnDescription = "仓库ID")]
+    public virtual long WarehouseId { get; set; }
+
+    /// <summary>
+    /// 仓库名称
+    /// </summary>
+    [SugarColumn(ColumnDescription = "仓库名称")]
+    public virtual string WarehouseName { get; set; }
+
+    /// <summary>
+    /// 备注
+    /// </summary>
+    [SugarColumn(ColumnDescription = "备注")]
+    public virtual string Remark { get; set; }
+
+    /// <summary>
+    /// 是否一级
+    /// </summary>
+    [SugarColumn(ColumnDescription = "是否一级")]
+    public virtual bool IsFirstClass { get; set; }
+
+    /// <summary>
+    /// 质检ID
+    /// </summary>
+    [SugarColumn(ColumnDescription = "质检ID")]
+    public virtual long QualityId { get; set; }
+
+    /// <summary>
+    /// 导出表ID
+    /// </summary>
+    [SugarColumn(ColumnDescription = "导出表ID")]
+    public virtual long ExportTableId { get; set; }
+
+    /// <summary>
+    /// 导出表编码
+    /// </summary>
+    [SugarColumn(ColumnDescription = "导出表编码")]
+    public virtual string ExportTableCode { get; set; }
+
+    /// <summary>
+    /// 导出表名称
+    /// </summary>
+    [SugarColumn(ColumnDescription = "导出表名称")]
+    public virtual string ExportTableName { get; set; }
+
+    /// <summary>
+    /// 领用指标ID
+    /// </summary>
+    [SugarColumn(ColumnDescription = "领用指标ID")]
+    public virtual long PartsOfUseId { get; set; }
+
+    /// <summary>
+    /// 领用指标
+    /// </summary>
+    [SugarColumn(ColumnDescription = "领用指标")]
+    public virtual string PartsOfUse_name { get; set; }
+
+    /// <summary>
+    /// 物料名称
+    /// </summary>
+    [SugarColumn(ColumnDescription = "物料名称")]
+    public virtual string MaterialName { get; set; }
+
+    /// <summary>
+    /// 物料规格
+    /// </summary>
+    [SugarColumn(ColumnDescription = "物料规格")]
+    public virtual string MaterialSpec { get; set; }
+
+    /// <summary>
+    /// 物料编码
+    /// </summary>
+    [SugarColumn(ColumnDescription = "物料编码")]
+    public virtual string MaterialCode { get; set; }
+
+    /// <summary>
+    /// 申领数量
+    /// </summary>
+    [SugarColumn(ColumnDescription = "申领数量")]
+    public virtual decimal ApplyNumber { get; set; }
+
+    /// <summary>
+    /// 暂存数量
+    /// </summary>
+    [SugarColumn(ColumnDescription = "暂存数量")]
+    public virtual decimal ZanStorageNumber { get; set; }
+
+    /// <summary>
+    /// 工厂库存
+    /// </summary>
+    [SugarColumn(ColumnDescription = "工厂库存")]
+    public virtual decimal FactoryInventory { get; set; }
+
+    /// <summary>
+    /// 生产属性（1提前生产）
+    /// </summary>
+    [SugarColumn(ColumnDescription = "生产属性（1提前生产）")]
+    public virtual int Productive { get; set; }
+
+    /// <summary>
+    /// 转换数量
+    /// </summary>
+    [SugarColumn(ColumnDescription = "转换数量")]
+    public virtual decimal DilutionLoad { get; set; }
+
+    /// <summary>
+    /// 外掺
+    /// </summary>
+    [SugarColumn(ColumnDescription = "外掺")]
+    public virtual int IsFactory { get; set; }
+
+    /// <summary>
+    /// 施工
+    /// </summary>
+    [SugarColumn(ColumnDescription = "施工")]
+    public virtual int IsConstruction { get; set; }
+
+    /// <summary>
+    /// 锁定
+    /// </summary>
+    [SugarColumn(ColumnDescription = "锁定")]
+    public virtual int IsKey { get; set; }
+
+    /// <summary>
+    /// 来源订单ID
+    /// </summary>
+    [SugarColumn(ColumnDescription = "来源订单ID")]
+    public virtual long OrderId { get; set; }
+
+    /// <summary>
+    /// 工艺ID
+    /// </summary>
+    [SugarColumn(ColumnDescription = "工艺ID")]
+    public virtual long ArtId { get; set; }
+
+    /// <summary>
+    /// 工艺编码
+    /// </summary>
+    [SugarColumn(ColumnDescription = "工艺编码")]
+    public virtual string ArtCode { get; set; }
+
+    /// <summary>
+    /// 工艺名称
+    /// </summary>
+    [SugarColumn(ColumnDescription = "工艺名称")]
+    public virtual string ArtName { get; set; }
+
+    /// <summary>
     /// 距要求到货时间的小时数（查询时计算，不存储）
     /// </summary>
     [SugarColumn(IsIgnore = true)]

@@ -130,6 +130,18 @@ public class Scheduling : IProjectId, IEntity, IOwnerId, IDataEntity, IBaseId, F
     public virtual decimal DeliveredNumber { get; set; }
 
     /// <summary>
+    /// 仓库ID
+    /// </summary>
+    [SugarColumn(ColumnDescription = "仓库ID")]
+    public virtual long WarehouseId { get; set; }
+
+    /// <summary>
+    /// 物料编码
+    /// </summary>
+    [SugarColumn(ColumnDescription = "物料编码")]
+    public virtual string MaterialCode { get; set; }
+
+    /// <summary>
     /// 创建时间
     /// </summary>
     [SugarColumn(ColumnDescription = "创建时间", DefaultValue = "1753-01-01 00:00:00", IsOnlyIgnoreUpdate = true)]

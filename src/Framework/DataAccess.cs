@@ -110,6 +110,31 @@ public static class QueryableExtensions
     public static Task<IPagedList<T>> ToPagedListAsync<T>(this SugarQueryable<T> query, PageRequest request, CancellationToken cancellationToken = default) =>
         query.ToPagedListAsync(request.Page, request.Size, cancellationToken);
 
+    /// <summary>Sorts by the request's Sort property, else by Id descending.</summary>
+    public static SugarQueryable<T> InitializeDefaultOrderBy<T>(this SugarQueryable<T> query, PageRequest request) => query.OrderBuilder(request, "", "Id", true);
+
+    /// <summary>Keeps the rows that meet every condition.</summary>
+    public static SugarQueryable<T> Where<T>(this SugarQueryable<T> query, List<Expression<Func<T, bool>>> conditions)
+    {
+        conditions.ForEach(c => query.Where(c));
+        return query;
+    }
+
+    /// <summary>Keeps the rows whose columns equal the filter's non-null properties of the same name.</summary>
+    public static SugarQueryable<T> Where<T>(this SugarQueryable<T> query, object filter)
+    {
+        var row = Expression.Parameter(typeof(T), "t");
+        foreach (var p in filter.GetType().GetProperties())
+        {
+            var value = p.GetValue(filter);
+            var column = typeof(T).GetProperty(p.Name);
+            if (value == null || column == null) continue;
+            var constant = Expression.Convert(Expression.Constant(Convert.ChangeType(value, Nullable.GetUnderlyingType(column.PropertyType) ?? column.PropertyType)), column.PropertyType);
+            query.Where(Expression.Lambda<Func<T, bool>>(Expression.Equal(Expression.Property(row, column), constant), row));
+        }
+        return query;
+    }
+
     /// <summary>The query without the global filters (this data access defines none).</summary>
     public static SugarQueryable<T> ClearFilter<T>(this SugarQueryable<T> query, bool clear) => query;
 

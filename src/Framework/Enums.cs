@@ -146,3 +146,22 @@ public enum NotifyType
     /// <summary>超量补单提醒</summary>
     CBP_Excessive_Distributor_Reminder = 7005,
 }
+
+/// <summary>Order states of the monthly demand report and of factory orders (compared with Orders.TableState).</summary>
+public static class TableState
+{
+    /// <summary>呈报中</summary>
+    public const int ReportDisplay = 2;
+    /// <summary>已呈报</summary>
+    public const int Presented = 4;
+    /// <summary>继续呈报（呈报后的状态）</summary>
+    public const int Submitted = Presented;
+    /// <summary>撤单</summary>
+    public const int OrderCancel = -1;
+}
+
+/// <summary>What a status log belongs to.</summary>
+public enum StatusCategoryEnum
+{
+    Order = 1,
+}

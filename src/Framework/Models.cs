@@ -131,6 +131,14 @@ namespace RenneVik.Extensions
         public static bool HasVal<T>(this IPagedList<T> value) => value?.Items != null && value.Items.Count > 0;
         public static bool IsEmpty(this string value) => string.IsNullOrWhiteSpace(value);
         public static bool IsEmpty(this DateTime? value) => !value.HasValue;
+        public static bool IsNotEmptySpace(this string value) => !string.IsNullOrWhiteSpace(value);
+        /// <summary>The time to whole seconds.</summary>
+        public static DateTime ToDateTime(this DateTime value) => new(value.Ticks - value.Ticks % TimeSpan.TicksPerSecond, value.Kind);
+        public static DateTime? ToDateTime(this DateTime? value) => value?.ToDateTime();
+        /// <summary>The first day of the month, 00:00:00.</summary>
+        public static DateTime FirstDayOfMonth(this DateTime value) => new(value.Year, value.Month, 1);
+        /// <summary>The last moment of the month's last day.</summary>
+        public static DateTime LastDayOfMonth(this DateTime value) => value.FirstDayOfMonth().AddMonths(1).AddTicks(-1);
         /// <summary>The enum's number, or the string's number (0 when it is none).</summary>
         public static int ToInt(this Enum value) => Convert.ToInt32(value);
         public static int ToInt(this string value) => int.TryParse(value, out var i) ? i : 0;

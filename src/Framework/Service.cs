@@ -46,6 +46,8 @@ namespace RenneVik.Authentification
         long TeamId { get; }
         string Role { get; }
         string ProjectName { get; }
+        long OrgId { get; }
+        string OrgName { get; }
         Task<long> GetProjectIdAsync();
         T GetValue<T>(string claimType);
     }
@@ -60,6 +62,8 @@ namespace RenneVik.Authentification
         public long TeamId => GetValue<long>(nameof(TeamId));
         public string Role => GetValue<string>(nameof(Role));
         public string ProjectName => GetValue<string>(nameof(ProjectName));
+        public long OrgId => GetValue<long>(nameof(OrgId));
+        public string OrgName => GetValue<string>(nameof(OrgName));
         public Task<long> GetProjectIdAsync() => Task.FromResult(ProjectId);
 
         /// <summary>The claim's value, or the type's default when the claim is missing.</summary>

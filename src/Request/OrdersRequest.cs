@@ -117,6 +117,36 @@ public class KeyOrdersRequest
     public string Section { get; set; }
     /// <summary>配送单文件格式：docx，否则pdf</summary>
     public string Format { get; set; }
+    /// <summary>解锁后的订单状态（空为不变）</summary>
+    public int? TableState { get; set; }
+}
+
+/// <summary>按订单字段筛选（非空的字段需相等）</summary>
+public class ListOrdersRequest
+{
+    public long? ProjectId { get; set; }
+    public long? StirPlantId { get; set; }
+    public int? TableState { get; set; }
+    public long? ApplicantId { get; set; }
+    public string OrderCode { get; set; }
+}
+
+/// <summary>仓库物料的订单查询</summary>
+public class PageInventoryDataRequest
+{
+    public long WarehouseId { get; set; }
+    public string MaterialCode { get; set; }
+}
+
+/// <summary>设置订单外掺/施工属性和订单状态（取第一项的值）</summary>
+public class SetOrdersCbpandStatusRequest
+{
+    /// <summary>订单ID</summary>
+    public long Id { get; set; }
+    /// <summary>订单状态（-1为撤单，空为不变）</summary>
+    public int? TableState { get; set; }
+    public int? IsFactory { get; set; }
+    public int? IsConstruction { get; set; }
 }
 
 /// <summary>设置需求表Order</summary>
@@ -179,6 +209,8 @@ public class SetProductionChangeNumberRequest
     public decimal OldTableNumber { get; set; }
     /// <summary>新数量</summary>
     public decimal TableNumber { get; set; }
+    /// <summary>转换数量</summary>
+    public decimal DilutionLoad { get; set; }
 }
 
 /// <summary>一条要发送的通知</summary>

@@ -16,3 +16,19 @@ public class SetStatusChangeRequest
     /// <summary>操作人</summary>
     public string CreateName { get; set; }
 }
+
+/// <summary>月度呈报的订单记录</summary>
+public class CreateStatusChangeLogs
+{
+    public long OrderId { get; set; }
+    public string OrderCode { get; set; }
+    /// <summary>订单状态</summary>
+    public int OrderTableState { get; set; }
+    public string Title { get; set; }
+    /// <summary>内容</summary>
+    public string Remake { get; set; }
+    public long UserId { get; set; }
+    public string UserName { get; set; }
+    public long OrgId { get; set; }
+    public string OrgName { get; set; }
+}

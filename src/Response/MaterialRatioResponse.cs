@@ -66,4 +66,14 @@ public class ConcretesItemResponse : IResponse
     public string UnitName { get; set; }
     /// <summary>预算用量</summary>
     public IEnumerable<BudgetMaterial> BudgetMaterials { get; set; }
+    /// <summary>订单ID</summary>
+    public long Id { get; set; }
+    public decimal? TableNumber { get; set; }
+    public decimal? ApplyNumber { get; set; }
+    /// <summary>剩余可生成数量</summary>
+    public decimal? SurplusGenerationNumber { get; set; }
+    /// <summary>退库数量</summary>
+    public decimal BackNumber { get; set; }
+    /// <summary>领用指标ID</summary>
+    public long PartsOfUseId { get; set; }
 }

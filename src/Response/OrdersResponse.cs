@@ -1,4 +1,5 @@
 using RenneVik.Response;
+using RenneVik.Workflow;
 
 namespace RenneVik.CBP.Response;
 
@@ -97,6 +98,44 @@ public class PageOrdersItemResponse : IResponse
     public List<PageSchedulingItemResponse> SchedulingDetals { get; set; }
     /// <summary>补单明细</summary>
     public List<ExcessReplenishItemResponse> ExcessReplenishDetals { get; set; }
+    public DateTime? RaisedTime { get; set; }
+    public string TableUseReason { get; set; }
+    public string ProducePlanInfo { get; set; }
+    public string OtherNoDeliveryReasons { get; set; }
+    public string ApplicantNumber { get; set; }
+    public DateTime? ApplicantDate { get; set; }
+    public string ContactNumber { get; set; }
+    public DateTime OverloadTime { get; set; }
+    public decimal PlanNumber { get; set; }
+    public decimal PlanedNumber { get; set; }
+    public decimal NotbackNumber { get; set; }
+    public decimal AlreadyBackNumer { get; set; }
+    public long WarehouseId { get; set; }
+    public string WarehouseName { get; set; }
+    public string Remark { get; set; }
+    public bool IsFirstClass { get; set; }
+    public long QualityId { get; set; }
+    public long ExportTableId { get; set; }
+    public string ExportTableCode { get; set; }
+    public string ExportTableName { get; set; }
+    /// <summary>领用指标</summary>
+    public string PartsOfUse { get; set; }
+    /// <summary>各审批的首个实例</summary>
+    public ApprovalInstance BIL001 { get; set; }
+    public ApprovalInstance BIL002 { get; set; }
+    public ApprovalInstance BIL005 { get; set; }
+    public ApprovalInstance WMS001 { get; set; }
+    public ApprovalInstance WMS002 { get; set; }
+    public ApprovalInstance WMS003 { get; set; }
+    public ApprovalInstance WMS010 { get; set; }
+    public ApprovalInstance WMS011 { get; set; }
+    public IEnumerable<SchedulingItemResponse> Schedulings { get; set; }
+    public IEnumerable<ExcessReplenishItemResponse> ExcessReplenish { get; set; }
+    public IEnumerable<StatusChangeLogsResponse> StatusChangeLogs { get; set; }
+    /// <summary>排产合计</summary>
+    public decimal Total { get; set; }
+    /// <summary>补单合计</summary>
+    public decimal ExcessNumber { get; set; }
 }
 
 /// <summary>排产列表项</summary>
@@ -163,6 +202,8 @@ public class SchedulingItemResponse : IResponse
     public long ModifyBy { get; set; }
     public DateTime CreateTime { get; set; }
     public DateTime ModifyTime { get; set; }
+    /// <summary>调度数量（同 Number）</summary>
+    public decimal DispatchNumber => Number;
 }
 
 /// <summary>排产明细</summary>
@@ -191,6 +232,8 @@ public class ExcessReplenishItemResponse : IResponse
     public string ApplicantName { get; set; }
     public string Notes { get; set; }
     public DateTime CreateTime { get; set; }
+    /// <summary>补单数量（同 OrderNumber）</summary>
+    public decimal DispatchNumber => OrderNumber;
 }
 
 /// <summary>订单月度统计</summary>
@@ -221,6 +264,11 @@ public class OrderItemsPageResponse : IResponse
     public string TableUsersName { get; set; }
     public string Applicant { get; set; }
     public DateTime RequiredTime { get; set; }
+    /// <summary>来源订单ID</summary>
+    public long OrderId { get; set; }
+    public long ArtId { get; set; }
+    public string ArtCode { get; set; }
+    public string ArtName { get; set; }
 }
 
 /// <summary>订单通知的数据</summary>
@@ -326,6 +374,11 @@ public class PageRawMaterialRrequisitionLevelResponse : RawMaterialRrequisitionL
     public string Color { get; set; }
     public string MaterialNum { get; set; }
     public decimal BatchQuantity { get; set; }
+    public long Id { get; set; }
+    public string Name { get; set; }
+    public string Code { get; set; }
+    public string MaterialSpec { get; set; }
+    public string MaterialCode { get; set; }
 }
 
 /// <summary>单条超量补单</summary>

@@ -23,6 +23,16 @@ public interface ISchedulingService : IService
     /// 结束订单的全部排产与订单
     /// </summary>
     public Task<bool> SetEndDispatchAsync(long id, CancellationToken cancellationToken = default);
+
+    /// <summary>
+    /// 获取订单的排产
+    /// </summary>
+    public Task<IEnumerable<SchedulingItemResponse>> GetSchedulingPlanned(List<long> orderIds, CancellationToken cancellationToken = default);
+
+    /// <summary>
+    /// 排产查询
+    /// </summary>
+    public SugarQueryable<Scheduling> AsQueryable();
 }
 
 /// <summary>

@@ -9,18 +9,10 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Threading;
 using System.Threading.Tasks;
-using RenneVik.Authentification.Abstraction;
-using RenneVik.CBP.Abstraction;
 using RenneVik.CBP.DataEntity;
 using RenneVik.CBP.Request;
 using RenneVik.CBP.Response;
-using RenneVik.Caching.Abstractions;
-using RenneVik.Exceptions;
-using RenneVik.Localization.Abstraction;
-using RenneVik.Message.Abstraction;
-using RenneVik.MessageClient;
-using RenneVik.Messages.Abstraction;
-using RenneVik.Notification.Abstraction;
+using RenneVik.Workflow;
 
 namespace RenneVik.CBP.Service
 {
@@ -29,6 +21,24 @@ namespace RenneVik.CBP.Service
     /// </summary>
     public partial class OrdersService : BaseService, IOrdersService, IDynamicApiController
     {
+        private IStatusChangeLogsService _statusChangeLogsService => _provider.GetRequiredService<IStatusChangeLogsService>();
+        private ISchedulingService _schedulingService => _provider.GetRequiredService<ISchedulingService>();
+        private IExcessReplenishService _excessReplenishService => _provider.GetRequiredService<IExcessReplenishService>();
+        private ISumCapacityService _sumCapacityService => _provider.GetRequiredService<ISumCapacityService>();
+        private IBackWarehouseService _backWarehouseService => _provider.GetRequiredService<IBackWarehouseService>();
+        private IUserManager _principal => User;
+
+        /// <summary>
+        /// 审批服务中订单在某审批编码下的审批实例
+        /// </summary>
+        private Task<IEnumerable<ApprovalInstance>> GetApprovalResult(string code, int businessType, List<long> orderIds, CancellationToken cancellationToken) =>
+            _provider.GetRequiredService<IApprovalClient>().GetApprovalResultAsync(code, businessType, orderIds, cancellationToken);
+
+        /// <summary>
+        /// 订单最早的审批实例
+        /// </summary>
+        private static ApprovalInstance SetFirstInstance(IEnumerable<ApprovalInstance> instances, long orderId) =>
+            instances?.Where(i => i.OrderId == orderId).OrderBy(i => i.CreateTime).FirstOrDefault();
 
         /// <summary>
         /// 首页分页查询
@@ -289,7 +299,7 @@ namespace RenneVik.CBP.Service
             var allScheduling = await _schedulingService.GetSchedulingPlanned(ordersIds, cancellationToken);
             // Scheduling, excess replenishment and change records are each fetched once for the
             // whole page and then split per order in memory, which avoids one query per order.
-            var allExcessReplenish = await _excessReplenishService.GetExcessReplenish(ordersIds, cancellationToken);
+            var allExcessReplenish = await _excessReplenishService.GetListByOrderIdSAsync(ordersIds, cancellationToken);
 
             //批量获取变更记录（指定字段）
             var allStatusChangeLogs = await _statusChangeLogsService.GetChangeRecord(ordersIds, "最新变更记录,现场变更物料", cancellationToken);

@@ -6,11 +6,7 @@ using Mapster;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Localization;
 using SqlSugar;
-using RenneVik.Abstractions;
-using RenneVik.CBP.Abstraction;
 using RenneVik.CBP.DataEntity;
-using RenneVik.CBP.Helpers;
-using RenneVik.CBP.Localization;
 using RenneVik.CBP.Request;
 using RenneVik.CBP.Response;
 using RenneVik.Enums;
@@ -22,6 +18,7 @@ namespace RenneVik.CBP.Service
     /// </summary>
     public partial class OrdersService : BaseService, IDynamicApiController, IOrdersService, ITransient
     {
+        private IStringLocalizer Localizer => _provider.GetRequiredService<IStringLocalizer<OrdersService>>();
 
         /// <summary>
         /// 获取工厂生产订单列表
@@ -29,7 +26,7 @@ namespace RenneVik.CBP.Service
         /// <param name="request"></param>
         /// <param name="cancellationToken"></param>
         /// <returns></returns>
-        public async Task<IPagedList<PageOrdersItemResponse>> PageAsync(PageOrdersRequest request, CancellationToken cancellationToken)
+        public async Task<IPagedList<PageOrdersItemResponse>> FactoryPageAsync(PageOrdersRequest request, CancellationToken cancellationToken)
         {
             RefAsync<int> total = 0;
             IEnumerable<long> IdList;
@@ -183,7 +180,7 @@ namespace RenneVik.CBP.Service
             }
 
             var result = await _repository.UpdateRangeAsync(orders, cancellationToken);
-            if (result != (requestList.Count * 2))
+            if (result != requestList.Count)
                 throw Oops.Bah(Localizer["SetProductionChangeNumberException"]);
 
             return true;

@@ -433,6 +433,19 @@ ISchedulingService
             return false;
         }
     }
+    /// <summary>
+    /// 获取订单的排产
+    /// </summary>
+    [NonAction]
+    public async Task<IEnumerable<SchedulingItemResponse>> GetSchedulingPlanned(List<long> orderIds, CancellationToken cancellationToken = default) =>
+        await _repository.AsQueryable().Where(t => orderIds.Contains(t.OrderId)).Select<SchedulingItemResponse>().ToListAsync(cancellationToken);
+
+    /// <summary>
+    /// 排产查询
+    /// </summary>
+    [NonAction]
+    public SugarQueryable<Scheduling> AsQueryable() => _repository.AsQueryable();
+
     #region 数据同步
 
     /// <summary>

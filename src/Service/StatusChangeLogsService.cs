@@ -186,4 +186,46 @@ public class StatusChangeLogsService : IStatusChangeLogsService, IDynamicApiCont
             return result;
         }
     }
+
+    /// <summary>
+    /// 写入月度呈报的订单记录
+    /// </summary>
+    [NonAction]
+    public async Task<bool> CreateAsync(CreateStatusChangeLogs request, CancellationToken cancellationToken = default) =>
+        await _repository.InsertAsync(new StatusChangeLogs
+        {
+            OrderId = request.OrderId,
+            Status = request.OrderTableState,
+            StatusName = request.Title,
+            MessageStr = request.Remake,
+            CreateName = request.UserName,
+            CreateBy = request.UserId,
+            SourceType = 2
+        }, cancellationToken);
+
+    /// <summary>
+    /// 获取订单的指定标题（逗号分隔）的变更记录
+    /// </summary>
+    [NonAction]
+    public async Task<IEnumerable<StatusChangeLogsResponse>> GetChangeRecord(List<long> orderIds, string titles, CancellationToken cancellationToken = default)
+    {
+        var names = titles.Split(',', StringSplitOptions.RemoveEmptyEntries);
+        return await _repository.AsQueryable().Where(t => orderIds.Contains(t.OrderId) && names.Contains(t.StatusName))
+            .OrderByDescending(t => t.CreateTime).Select<StatusChangeLogsResponse>().ToListAsync(cancellationToken);
+    }
+
+    /// <summary>
+    /// 记录订单状态由旧值变为新值（新值为空时状态不变）
+    /// </summary>
+    [NonAction]
+    public async Task<bool> AddAsync(long orderId, StatusCategoryEnum category, int oldState, int? newState, string text, CancellationToken cancellationToken = default) =>
+        await _repository.InsertAsync(new StatusChangeLogs
+        {
+            OrderId = orderId,
+            Status = newState ?? oldState,
+            StatusName = text,
+            MessageStr = $"{text}: {oldState} -> {newState ?? oldState}",
+            CreateName = _userManager.RealName,
+            SourceType = (int)category
+        }, cancellationToken);
 }

@@ -129,9 +129,9 @@ namespace RenneVik.Extensions
         public static bool HasVal<T>(this T value) where T : class, RenneVik.Attributes.IDataEntity => value != null;
         /// <summary>True when the page has a row.</summary>
         public static bool HasVal<T>(this IPagedList<T> value) => value?.Items != null && value.Items.Count > 0;
-        public static bool IsEmpty(this string value) => string.IsNullOrWhiteSpace(value);
+        public static bool IsEmpty(this string value) => !value.HasVal();
         public static bool IsEmpty(this DateTime? value) => !value.HasValue;
-        public static bool IsNotEmptySpace(this string value) => !string.IsNullOrWhiteSpace(value);
+        public static bool IsNotEmptySpace(this string value) => value.HasVal();
         /// <summary>The time to whole seconds.</summary>
         public static DateTime ToDateTime(this DateTime value) => new(value.Ticks - value.Ticks % TimeSpan.TicksPerSecond, value.Kind);
         public static DateTime? ToDateTime(this DateTime? value) => value?.ToDateTime();
@@ -173,7 +173,7 @@ namespace RenneVik.Utilities
     public static class FastHelper
     {
         /// <summary>True when the sequence has an element.</summary>
-        public static bool IsNotEmpty<T>(IEnumerable<T> value) => value != null && value.Any();
+        public static bool IsNotEmpty<T>(IEnumerable<T> value) => value.HasVal();
     }
 }
 

@@ -249,7 +249,7 @@ public partial class OrdersService
         if (result)
         {
             // 添加消息通知
-            await ClearCacheAsync(cancellationToken).ConfigureAwait(false);
+            await ClearCacheAsync(cancellationToken, entity.StirPlantId).ConfigureAwait(false);
 
             await _capPublisher.PublishAsync(request.IsNotAudit == true ? "RenneVik.CBP.Orders:SendToSchedulingMessage" : "RenneVik.CBP.Orders:SendPickUpMessage", entity.Id, cancellationToken: cancellationToken).ConfigureAwait(false);
         }
@@ -303,7 +303,7 @@ public partial class OrdersService
         }
         if (result)
         {
-            await ClearCacheAsync(cancellationToken).ConfigureAwait(false);
+            await ClearCacheAsync(cancellationToken, Entity.StirPlantId).ConfigureAwait(false);
         }
         return result;
     }

@@ -257,9 +257,9 @@ public partial class OrdersService : BaseService, IOrdersService
                     }).ToList(), cancellationToken);
     }
 
-    private Task<bool> ClearCacheAsync(CancellationToken cancellationToken = default)
+    private Task<bool> ClearCacheAsync(CancellationToken cancellationToken = default, long? stirPlantId = null)
     {
-        var projectId = User.ProjectId;
+        var projectId = stirPlantId ?? User.ProjectId;
         var pageListCacheKey = string.Format(PageList_CacheKey_Format, projectId);
 
         var cache = _provider.GetService<RenneVik.Caching.ICache>();

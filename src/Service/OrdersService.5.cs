@@ -52,6 +52,8 @@ namespace RenneVik.CBP.Service
                     Id = order.Id,
                     CreateTime = order.CreateTime,
                     OrderCode = order.OrderCode,
+                    ProjectId = order.ProjectId,
+                    StirPlantId = order.StirPlantId,
                     ProjectName = order.ProjectName,
                     TableItemCode = order.TableItemCode,
                     TableItemName = order.TableItemName,

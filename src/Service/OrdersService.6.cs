@@ -299,7 +299,7 @@ namespace RenneVik.CBP.Service
             var allScheduling = await _schedulingService.GetSchedulingPlanned(ordersIds, cancellationToken);
             // Scheduling, excess replenishment and change records are each fetched once for the
             // whole page and then split per order in memory, which avoids one query per order.
-            var allExcessReplenish = await _excessReplenishService.GetListByOrderIdSAsync(ordersIds, cancellationToken);
+            var allExcessReplenish = ordersIds.HasVal() ? await _excessReplenishService.GetListByOrderIdSAsync(ordersIds, cancellationToken) : null;
 
             //批量获取变更记录（指定字段）
             var allStatusChangeLogs = await _statusChangeLogsService.GetChangeRecord(ordersIds, "最新变更记录,现场变更物料", cancellationToken);

@@ -103,6 +103,7 @@ ISchedulingService
                 SclNumber = sch.SclNumber,
                 PcNumber = sch.Number,
                 TransferId = sch.SourceId,
+                ProjectId = order.ProjectId,
                 StirPlantId = order.StirPlantId,
                 Remainingumber = sch.Number - sch.ConvertingNumber - sch.DeliveredNumber
             }).OrderBuilder(request, "", "Id", true).ToPageListAsync(request.Page, request.Size, total, cancellationToken);

@@ -96,6 +96,7 @@ public class OrderReportTests(AppFixture app)
         Assert.Equal("现场变更物料", row.StatusChangeLogs.Single().StatusName);
         Assert.Equal(1L, row.WMS001.InstanceId);
         Assert.Null(row.BIL001);
+        Assert.Empty((await app.PostAsync<PagedList<PageOrdersItemResponse>>($"{Api}/OrdersPage", new { orderMonth = "2032-03-01" })).Items);
     }
 
     [Fact]
@@ -120,12 +121,12 @@ public class OrderReportTests(AppFixture app)
     public async Task The_factory_lists_the_plants_revoked_orders()
     {
         var user = DateTime.Now.Ticks;
-        var order = await InsertAsync(new Orders { StirPlantId = 100, TableState = -1, ApplicantId = user, ArtName = "工艺甲" });
+        var order = await InsertAsync(new Orders { ProjectId = 200, ProjectName = "二号工地", StirPlantId = 100, TableState = -1, ApplicantId = user, ArtName = "工艺甲" });
         await InsertAsync(new Scheduling { OrderId = order.Id, Number = 2 });
         await InsertAsync(new Orders { StirPlantId = 100, TableState = 0, ApplicantId = user });
 
         var factory = (await app.PostAsync<PagedList<PageOrdersItemResponse>>($"{Api}/FactoryPage", new { applicantId = user })).Items.Single();
-        Assert.Equal((order.Id, 1), (factory.Id, factory.SchedulingDetals.Count));
+        Assert.Equal((order.Id, 1, "二号工地"), (factory.Id, factory.SchedulingDetals.Count, factory.OrderType));
         Assert.Equal("工艺甲", (await app.PostAsync<PagedList<OrderItemsPageResponse>>($"{Api}/OrderItemsPage", new { size = 100000 })).Items.Single(o => o.Id == order.Id).ArtName);
     }
 

@@ -115,10 +115,11 @@ public class OrdersTests(AppFixture app)
     {
         var code = $"1L{Guid.NewGuid():N}"[..12];
         var ratio = await InsertAsync(new MaterialRatio { Name = "列表配比", ConcreteLabel = "C35", ConcreteLabelId = 35 });
-        var open = await InsertAsync(new Orders { OrderCode = code, ProjectId = 100, StirPlantId = 100, TableState = 1, TeamId = 8, TeamName = "一班", TableNumber = 4, RatioPlan = ratio.Id, ConcreteLabelId = 35, Account = "acc1", TableUsersName = "工地A" });
+        var open = await InsertAsync(new Orders { OrderCode = code, ProjectId = 100, StirPlantId = 100, TableState = 1, TeamId = 8, TeamName = "一班", TableNumber = 4, DeliveredNumber = 4, RatioPlan = ratio.Id, ConcreteLabelId = 35, Account = "acc1", TableUsersName = "工地A" });
         var delivering = await InsertAsync(new Orders { OrderCode = code + "2", ProjectId = 100, OwnerId = 10, StirPlantId = 100, TableState = 2, IsIncrease = true, SendCarState = 1, TableNumber = 6, OverloadNumber = 2 });
         var review = await InsertAsync(new Orders { OrderCode = code + "3", TableState = 11, InitiateState = 1, TeamState = 0, OrderSource = 2, TeamId = 0 });
         var scheduled = await InsertAsync(new Orders { OrderCode = code + "4", TableState = 5, TeamId = 99, PickUpState = 2 });
+        await InsertAsync(new Orders { OrderCode = code + "5", ProjectId = 200, ProjectName = "二号工地", StirPlantId = 100, TableState = 1, OverloadNumber = 1 });
 
         Assert.Equal([open.Id], (await app.PostAsync<PagedList<PageOrdersItemResponse>>($"{Api}/GetPageList", new { state = 1, orderCode = code, account = "acc1" })).Items.Select(o => o.Id));
         Assert.Equal([open.Id], (await app.PostAsync<PagedList<PageOrdersItemResponse>>($"{Api}/GetAPPPageList", new { state = 1, tableUsersName = "工地A" })).Items.Select(o => o.Id));
@@ -126,9 +127,11 @@ public class OrdersTests(AppFixture app)
         Assert.Contains(review.Id, (await app.PostAsync<PagedList<PageOrdersItemResponse>>($"{Api}/MyReviewPageList", new { orderCode = code + "3" })).Items.Select(o => o.Id));
         Assert.Equal([scheduled.Id], (await app.PostAsync<PagedList<OrderItemsPageResponse>>($"{Api}/GetSchedulOrderPageList", new { orderCode = code, pickUpState = 2 })).Items.Select(o => o.Id));
         Assert.Equal([delivering.Id], (await app.PostAsync<PagedList<PageOrdersItemResponse>>($"{Api}/ExcessPage", new { orderCode = code + "2" })).Items.Select(o => o.Id));
+        Assert.Equal("二号工地", (await app.PostAsync<PagedList<PageOrdersItemResponse>>($"{Api}/ExcessPage", new { orderCode = code + "5" })).Items.Single().OrderType);
 
         var plant = await app.PostAsync<PagedList<PageOrdersItemResponse>>($"{Api}/Page", new { tableState = 1, orderCode = code });
-        Assert.Equal(("列表配比", "内部订单"), (plant.Items.Single().RatioPlanName, plant.Items.Single().OrderType));
+        Assert.Equal(("列表配比", "内部订单", 4m), (plant.Items.Single().RatioPlanName, plant.Items.Single().OrderType, plant.Items.Single().TableProduced));
+        Assert.Equal("二号工地", (await app.PostAsync<PagedList<PageOrdersItemResponse>>($"{Api}/Page", new { orderCode = code + "5" })).Items.Single().OrderType);
         var owner = await app.PostAsync<PagedList<OrdersItemResponse>>($"{Api}/OwnerPage", new { tableState = 2, orderCode = code + "2" });
         Assert.Equal("配送中", owner.Items.Single().TableStateName);
         Assert.Contains(await app.GetAsync<List<ValueText<long>>>($"{Api}/TeamItems"), t => t.Value == 8 && t.Text == "一班");
@@ -149,6 +152,11 @@ public class OrdersTests(AppFixture app)
         Assert.Equal(first.Total + 1, (await app.PostAsync<PagedList<PageOrdersItemResponse>>($"{Api}/Page", new { })).Total);
         Assert.Contains(hidden.Id, (await app.PostAsync<PagedList<PageOrdersItemResponse>>($"{Api}/Page", new { tableState = 1, size = 100 })).Items.Select(o => o.Id));
         Assert.DoesNotContain(hidden.Id, (await app.PostAsync<PagedList<PageOrdersItemResponse>>($"{Api}/Page", new { orderMonth = DateTime.Now.AddMonths(-1), size = 100 })).Items.Select(o => o.Id));
+
+        using var site = app.CreateClient();
+        site.DefaultRequestHeaders.Authorization = new("Bearer", AppFixture.Token(app.Services.GetRequiredService<Microsoft.Extensions.Configuration.IConfiguration>()["Jwt:Key"], ("UserId", "8"), ("RealName", "工地"), ("ProjectId", "200")));
+        Assert.True((await site.PostAsJsonAsync($"{Api}/PickUp", new SetPickUpOrdersRequest { TableNumber = 3, ProjectId = 200, StirPlantId = 100 })).IsSuccessStatusCode);
+        Assert.Equal(first.Total + 2, (await app.PostAsync<PagedList<PageOrdersItemResponse>>($"{Api}/Page", new { })).Total);
     }
 
     [Fact]

@@ -93,7 +93,7 @@ public class ProductionTests(AppFixture app)
         Assert.True(await DispatchAsync(flow.A.Id, 2));
 
         var page = await app.PostAsync<PagedList<PageSchedulingItemResponse>>($"{Api}/GetPageList", new { orderCode = flow.Order.OrderCode });
-        Assert.Equal((2, 1, "配送中"), (page.Items.Count, page.Items.Single(s => s.Id == flow.A.Id).Trainnumber, page.Items.Single(s => s.Id == flow.B.Id).TableStateName));
+        Assert.Equal((2, 1, "配送中", "内部订单"), (page.Items.Count, page.Items.Single(s => s.Id == flow.A.Id).Trainnumber, page.Items.Single(s => s.Id == flow.B.Id).TableStateName, page.Items.Single(s => s.Id == flow.A.Id).OrderType));
         var byOrder = await app.PostAsync<List<SchedulingList>>($"{Api}/GetSchedulingListByOrderId", new { id = flow.Order.Id });
         Assert.Equal((4m, 1), (byOrder.Single(s => s.Id == flow.A.Id).Remainingumber, byOrder.Single(s => s.Id == flow.A.Id).ShipLotsTables.Count()));
         Assert.Equal(2, (await app.PostAsync<List<SchedulingItemResponse>>($"{Api}/list", new { id = flow.Order.Id })).Count);

@@ -269,7 +269,7 @@ ISchedulingService
 
         foreach (var item in _list)
         {
-            item.ShipLotsTable = await shipService.GetListAsync(new ShipLotsTableRequest() { Id = item.Id }, cancellationToken);
+            item.ShipLotsTable = await shipService.GetListBySchId(new[] { item.Id }, cancellationToken);
         }
 
         return _list;
@@ -375,9 +375,9 @@ ISchedulingService
         }
         return await _repository.AsQueryable()
             .LeftJoin<Orders>((scheduling, o) => o.Id == scheduling.OrderId)
-            .LeftJoin<ShopFloorInformation>((scheduling, o, oritem) => o.RatioPlan == oritem.Id)
+            .LeftJoin<ShopFloorInformation>((scheduling, o, oritem) => scheduling.ProductionWorkShopId == oritem.Id)
             .Where((scheduling, o, oritem) => scheduling.Id == request.Id)
-            .Select<SchedulingResponse>()
+            .Select((scheduling, o, oritem) => new SchedulingResponse { ProductionWorkShop = oritem.Name }, true)
             .FirstAsync(cancellationToken);
     }
 

@@ -145,6 +145,7 @@ public class TransferLogService(
 
         #region
         List<TransferLog> transferList = requestList.Adapt<List<TransferLog>>();
+        transferList.ForEach(t => t.Id = 0);
         if (transferList.HasVal())
         {
             // 批量添加
@@ -167,6 +168,7 @@ public class TransferLogService(
             // overwriting the receiving workshop's row it was copied from.
             _schedulingItem.Id = 0;
             _schedulingItem.Number = item.Number;
+            _schedulingItem.DeliveredNumber = 0;
             // SourceId links the new follow-up schedule back to the transfer source Id given in
             // the request.
             _schedulingItem.SourceId = item.Id;
@@ -254,6 +256,7 @@ public class TransferLogService(
             throw Oops.Oh("当前转出的数量总和不能比当前剩余生产的数量多");
         }
         List<TransferLog> transferList = requestList.Adapt<List<TransferLog>>();
+        transferList.ForEach(t => t.Id = 0);
         if (transferList.HasVal())
         {
             if (await _repository.InsertRangeAsync(transferList, cancellationToken))
@@ -269,6 +272,7 @@ public class TransferLogService(
                 .Select<SchedulingResponse>().FirstAsync(cancellationToken);
             _schedulingItem.Id = 0;
             _schedulingItem.Number = item.Number;
+            _schedulingItem.DeliveredNumber = 0;
             _schedulingItem.SourceId = item.Id;
 
             var _scheduling2Item = _schedulingItem.Adapt<Scheduling>();

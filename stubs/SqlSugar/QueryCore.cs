@@ -108,6 +108,21 @@ internal sealed class QueryCore
         return new QueryCore(_db, src, result);
     }
 
+    /// <summary>Select(expression, true): the members the expression sets, the others as Select&lt;TResult&gt;() maps them.</summary>
+    public QueryCore AutoFill(Type result, LambdaExpression selector)
+    {
+        var (auto, set) = (AutoMap(result)._source._selector, Select(result, selector));
+        var members = ((MemberInitExpression)selector.Body).Bindings.Select(b => (PropertyInfo)b.Member).ToList();
+        var given = set._source._selector;
+        set._source._selector = (row, group) =>
+        {
+            var (o, s) = (auto(row, group), given(row, group));
+            foreach (var p in members) p.SetValue(o, p.GetValue(s));
+            return o;
+        };
+        return set;
+    }
+
     /// <summary>Compiles a lambda over the row array, with SQL-like null handling.</summary>
     public Func<object[], TR> Compile<TR>(LambdaExpression lambda)
     {

@@ -84,6 +84,7 @@ public class SugarQueryable<T, T2, T3>
 
     public SugarQueryable<TResult> Select<TResult>() => new(Core.AutoMap(typeof(TResult)));
     public SugarQueryable<TResult> Select<TResult>(Expression<Func<T, T2, T3, TResult>> expression) => new(Core.Select(typeof(TResult), expression));
+    public SugarQueryable<TResult> Select<TResult>(Expression<Func<T, T2, T3, TResult>> expression, bool isAutoFill) => new(isAutoFill ? Core.AutoFill(typeof(TResult), expression) : Core.Select(typeof(TResult), expression));
 }
 
 public class SugarQueryable<T, T2, T3, T4>

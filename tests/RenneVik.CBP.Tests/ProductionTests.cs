@@ -98,11 +98,14 @@ public class ProductionTests(AppFixture app)
         Assert.Equal((4m, 1), (byOrder.Single(s => s.Id == flow.A.Id).Remainingumber, byOrder.Single(s => s.Id == flow.A.Id).ShipLotsTables.Count()));
         Assert.Equal(2, (await app.PostAsync<List<SchedulingItemResponse>>($"{Api}/list", new { id = flow.Order.Id })).Count);
         Assert.Equal(2, (await app.PostAsync<List<SchedulingResponse>>($"{Api}/GetSclhehulingDetail/{flow.Order.Id}", new { })).Count);
-        Assert.Equal(flow.Order.OrderCode, (await app.GetAsync<SchedulingResponse>($"{Api}/Get?Id={flow.A.Id}")).OrderCode);
+        var workshopA = (await RowsAsync<ShopFloorInformation>(w => w.Id == flow.WorkshopA)).Single().Name;
+        var got = await app.GetAsync<SchedulingResponse>($"{Api}/Get?Id={flow.A.Id}");
+        Assert.Equal((flow.Order.OrderCode, workshopA), (got.OrderCode, got.ProductionWorkShop));
         Assert.Equal(6m, (await app.GetAsync<SearchProductionOrderResponse>($"{Api}/GetByOrderIdAsync?Id={flow.A.Id}")).Number);
 
         var detail = await app.GetAsync<OrdersItemResponse>($"/api/cbp/Orders/GetDetailByOrderId/{flow.Order.Id}");
         Assert.Equal([flow.WorkshopA, flow.WorkshopB], detail.schedulings.Select(s => s.ProductionWorkShopId).Order());
+        Assert.Equal((1, 0), (detail.schedulings.Single(s => s.Id == flow.A.Id).ShipLotsTable.Count(), detail.schedulings.Single(s => s.Id == flow.B.Id).ShipLotsTable.Count()));
 
         Assert.True(await app.PostAsync<bool>($"{Api}/Set", new SetSchedulingRequest { Id = flow.B.Id, OrderId = flow.Order.Id, ProductionWorkShopId = flow.WorkshopB, Number = 5, Status = 1, SclNumber = flow.B.SclNumber }));
         Assert.Equal(5m, (await RowsAsync<Scheduling>(s => s.Id == flow.B.Id)).Single().Number);
@@ -142,8 +145,9 @@ public class ProductionTests(AppFixture app)
         var lot = (await RowsAsync<ShipLotsTable>(s => s.SchedulingId == flow.A.Id)).Single();
         Assert.True(await app.PostAsync<bool>($"{ShipApi}/SetEndShipLotsTable/{lot.Id}", new { }));
         Assert.Equal(3, (await RowsAsync<ShipLotsTable>(s => s.Id == lot.Id)).Single().Status);
+        var workshopA = (await RowsAsync<ShopFloorInformation>(w => w.Id == flow.WorkshopA)).Single().Name;
         Assert.True(await app.PostAsync<bool>($"{ShipApi}/SetEndShipLotsTableByBatchSchId/{flow.A.Id}", new { }));
-        Assert.Contains(await RowsAsync<StatusChangeLogs>(l => l.OrderId == flow.Order.Id), l => l.Status == 3 && l.MessageStr.Contains("共配送6"));
+        Assert.Contains(await RowsAsync<StatusChangeLogs>(l => l.OrderId == flow.Order.Id), l => l.Status == 3 && l.MessageStr.StartsWith(workshopA) && l.MessageStr.Contains("共配送6"));
 
         Assert.True(await app.PostAsync<bool>($"{Api}/SetEndDispatch/{flow.B.Id}", new { }));
         Assert.Equal(3, (await RowsAsync<Orders>(o => o.Id == flow.Order.Id)).Single().TableState);
@@ -236,22 +240,25 @@ public class ProductionTests(AppFixture app)
         var tooMuch = await app.Client.PostAsJsonAsync($"{TransferApi}/SetTransferProduction", new[] { new SetTransferLogRequest { Id = flow.A.Id, SchedulingId = flow.B.Id, TransferIn = flow.WorkshopB, TransferOut = flow.WorkshopA, Number = 7 } });
         Assert.Equal(HttpStatusCode.BadRequest, tooMuch.StatusCode);
 
+        Assert.True(await DispatchAsync(flow.B.Id, 1));
         Assert.True(await app.PostAsync<bool>($"{TransferApi}/SetTransferProduction", new[] { transfer }));
         var rows = await RowsAsync<Scheduling>(s => s.OrderId == flow.Order.Id);
         Assert.Equal(2m, rows.Single(s => s.Id == flow.A.Id).ConvertingNumber);
         var moved = rows.Single(s => s.SourceId == flow.A.Id);
-        Assert.Equal((flow.WorkshopB, 2m), (moved.ProductionWorkShopId, moved.Number));
+        Assert.Equal((flow.WorkshopB, 2m, 0m), (moved.ProductionWorkShopId, moved.Number, moved.DeliveredNumber));
         var workshopA = (await RowsAsync<ShopFloorInformation>(w => w.Id == flow.WorkshopA)).Single().Name;
         Assert.Contains(await RowsAsync<StatusChangeLogs>(l => l.OrderId == flow.Order.Id), l => l.StatusName == "转产" && l.MessageStr == workshopA + "向");
         Assert.True(await DispatchAsync(moved.Id, 2));
 
-        var log = (await app.PostAsync<List<TransferLogItemResponse>>($"{TransferApi}/list", new { })).Single(l => l.Id == flow.A.Id);
+        var log = (await app.PostAsync<List<TransferLogItemResponse>>($"{TransferApi}/list", new { })).Single(l => l.SchedulingId == flow.B.Id);
         Assert.Equal((flow.WorkshopB, 2m), (log.TransferIn, log.Number));
         Assert.Contains(log.Id, (await app.PostAsync<PagedList<TransferLogItemResponse>>($"{TransferApi}/page", new { size = 1000 })).Items.Select(l => l.Id));
         Assert.Equal(flow.WorkshopA, (await app.GetAsync<TransferLogResponse>($"{TransferApi}/Get?Id={log.Id}")).TransferOut);
-        Assert.True(await (await app.Client.DeleteAsync($"{TransferApi}/Delete?Id={log.Id}")).Content.ReadFromJsonAsync<bool>());
 
-        Assert.True(await app.PostAsync<bool>($"{TransferApi}/Set", new[] { transfer }));
+        Assert.True(await app.PostAsync<bool>($"{TransferApi}/SetTransferProduction", new[] { transfer }));
+        Assert.True(await app.PostAsync<bool>($"{TransferApi}/Set", new[] { transfer, transfer }));
         Assert.Equal(0m, (await RowsAsync<Scheduling>(s => s.Id == flow.A.Id)).Single().ConvertingNumber);
+        Assert.True(await (await app.Client.DeleteAsync($"{TransferApi}/Delete?Id={log.Id}")).Content.ReadFromJsonAsync<bool>());
+        Assert.Equal(3, (await RowsAsync<TransferLog>(l => l.SchedulingId == flow.B.Id)).Count);
     }
 }

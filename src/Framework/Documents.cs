@@ -63,7 +63,8 @@ internal static class DocumentTemplate
         PdfPage page = null;
         XGraphics graphics = null;
         double y = 0;
-        void Line(IReadOnlyList<string> cells)
+        var measure = XGraphics.CreateMeasureContext(new XSize(1, 1), XGraphicsUnit.Point, XPageDirection.Downwards);
+        void Line(IReadOnlyList<string> cells, IReadOnlyList<double> widths)
         {
             if (graphics == null || y > page.Height.Point - 40)
             {
@@ -73,16 +74,26 @@ internal static class DocumentTemplate
                 graphics = XGraphics.FromPdfPage(page);
                 y = 40;
             }
-            var width = (page.Width.Point - 60) / cells.Count;
+            var x = 30.0;
             for (var i = 0; i < cells.Count; i++)
-                graphics.DrawString(cells[i], font, XBrushes.Black, new XRect(30 + i * width, y, width - 4, 14), XStringFormats.TopLeft);
+            {
+                var width = (page.Width.Point - 60) * widths[i] / widths.Sum();
+                graphics.DrawString(cells[i], font, XBrushes.Black, new XRect(x, y, width - 4, 14), XStringFormats.TopLeft);
+                x += width;
+            }
             y += 16;
         }
         foreach (var element in word.MainDocumentPart!.Document.Body!.ChildElements)
         {
-            if (element is Paragraph paragraph && paragraph.InnerText.Length > 0) Line([paragraph.InnerText]);
+            if (element is Paragraph paragraph && paragraph.InnerText.Length > 0) Line([paragraph.InnerText], [1]);
             if (element is Table table)
-                foreach (var row in table.Elements<TableRow>()) Line(row.Elements<TableCell>().Select(c => c.InnerText).ToList());
+            {
+                // each column as wide as its widest text in this table, so that all its rows keep the same columns
+                var rows = table.Elements<TableRow>().Select(row => row.Elements<TableCell>().Select(c => c.InnerText).ToList()).ToList();
+                var widths = Enumerable.Range(0, rows.Select(r => r.Count).DefaultIfEmpty().Max())
+                    .Select(i => rows.Where(r => i < r.Count).Max(r => measure.MeasureString(r[i], font).Width) + 4).ToList();
+                foreach (var cells in rows) Line(cells, widths);
+            }
         }
         graphics?.Dispose();
         var stream = new MemoryStream();

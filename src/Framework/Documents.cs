@@ -63,7 +63,7 @@ internal static class DocumentTemplate
         PdfPage page = null;
         XGraphics graphics = null;
         double y = 0;
-        var measure = XGraphics.CreateMeasureContext(new XSize(1, 1), XGraphicsUnit.Point, XPageDirection.Downwards);
+        using var measure = XGraphics.CreateMeasureContext(new XSize(1, 1), XGraphicsUnit.Point, XPageDirection.Downwards);
         void Line(IReadOnlyList<string> cells, IReadOnlyList<double> widths)
         {
             if (graphics == null || y > page.Height.Point - 40)

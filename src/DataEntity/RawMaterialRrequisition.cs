@@ -140,6 +140,12 @@ public class RawMaterialRrequisition:IDataEntity, IBaseId, IEntity, Furion.Datab
 	public virtual long? TableItemTypeId { get; set; }
 
 	/// <summary>
+	/// 物料ID
+	/// </summary>
+	[SugarColumn(ColumnDescription = "物料ID", IsNullable = true)]
+	public virtual long? TableItemId { get; set; }
+
+	/// <summary>
 	/// 物料名称
 	/// </summary>
 	[SugarColumn(ColumnDescription = "物料名称")]

@@ -117,7 +117,7 @@ namespace RenneVik.CBP.Service
                     result = await ordersService.UpdateStandbyAsync(ordersResponse.Id, cancellationToken);
                 }
                 ordersResponse.TableNumber = request.OrderNumber;
-                await SendMessage(ordersResponse, cancellationToken);
+                if (result) await SendMessage(ordersResponse, cancellationToken);
             }
 
             return result;

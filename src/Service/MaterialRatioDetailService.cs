@@ -151,7 +151,7 @@ public class MaterialRatioDetailService : IDynamicApiController, IMaterialRatioD
     [ApiDescriptionSettings(Name = "SetBashAsync"), HttpPost, DisplayName("批量设置原材料配比明细")]
     public async Task<bool> SetBashAsync(List<SetMaterialRatioDetailRequest> request, CancellationToken cancellationToken = default)
     {
-        if(!request.HasVal() && request.Any(t => t.Number > 0))
+        if(!request.HasVal() || !request.Any(t => t.Number > 0))
         {
             throw Oops.Oh(ErrorCode.D9000);
         }

@@ -368,7 +368,9 @@ public class MaterialRatioService : IMaterialRatioService
     [HttpPost]
     public virtual async Task<IEnumerable<RenneVik.CBP.Response.MaterialRatioItemResponse>> GetListAsync(RenneVik.CBP.Request.ListMaterialRatioRequest request, CancellationToken cancellationToken = default)
     {
-        return await _repository.AsQueryable().OrderByDescending(x => x.ModifyTime).Select<RenneVik.CBP.Response.MaterialRatioItemResponse>().ToListAsync(cancellationToken);
+        return await _repository.AsQueryable().Where(t => t.ProjectId == _userManager.ProjectId)
+            .WhereIF(request.HasVal() && request.Id.HasVal(), x => x.Id == request.Id)
+            .OrderByDescending(x => x.ModifyTime).Select<RenneVik.CBP.Response.MaterialRatioItemResponse>().ToListAsync(cancellationToken);
     }
 
     /// <summary>
@@ -412,6 +414,7 @@ public class MaterialRatioService : IMaterialRatioService
             //添加
             var temp = await AddAsync(request, cancellationToken);
             result = temp.Item1;
+            if (!result) return result;
             //原材料配比 详细组成关联添加
 
             //设置添加Id

@@ -191,9 +191,8 @@ namespace RenneVik.CBP.Service
             if (!_result.HasVal())
                 throw Oops.Oh(ErrorCode.D2004);
             var model = _result.Adapt<RawMaterialRrequisition>();
-            // Only 1 maps to Completed. Every other accepted value, 0 included, is stored as
-            // Review_Failed.
-            model.ApplicationStatus = request.ApplicationStatus == 1 ? ApplyStatus.Completed : ApplyStatus.Review_Failed;
+            // 0, 1 and 2 are the values of ApplyStatus: pending, approved and refused.
+            model.ApplicationStatus = (ApplyStatus)request.ApplicationStatus;
             // Only the status column is written, so the other fields of the loaded row are not
             // sent back.
             return await _repository.AsUpdateable(model).UpdateColumns(t => t.ApplicationStatus).ExecuteCommandAsync(cancellationToken) > 0;
@@ -211,7 +210,7 @@ namespace RenneVik.CBP.Service
                  .WhereIF(!request.tableItemName.IsEmpty(), e => e.TableItemName == request.tableItemName)
                  .WhereIF(request.status != null, e => e.Status == request.status)
                  .WhereIF(request.status == null, e => e.Status == null || SqlFunc.ContainsArray(new List<int>() { 0, 1 }, e.Status))
-                 .WhereIF(request.tableItemId != null, e => e.TableItemTypeId == request.tableItemId).Select(e => new SumResponse
+                 .WhereIF(request.tableItemId != null, e => e.TableItemId == request.tableItemId).Select(e => new SumResponse
                  {
                      sum = SqlFunc.AggregateSum(e.TableNumber)
                  }).ToListAsync(cancellationToken);

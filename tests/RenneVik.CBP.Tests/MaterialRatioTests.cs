@@ -97,7 +97,11 @@ public class MaterialRatioTests(AppFixture app)
         var withLines = await app.PostAsync<List<PageMaterialRatioResponse>>($"{Api}/GetPageListAsync", new { id = ratio.Id });
         Assert.Equal(9101, withLines.Single().detail.Single().TableItemId);
         Assert.Contains(ratio.Id, (await app.PostAsync<PagedList<MaterialRatioItemResponse>>($"{Api}/page", new { size = 100 })).Items.Select(r => r.Id));
-        Assert.Contains(ratio.Id, (await app.PostAsync<List<MaterialRatioItemResponse>>($"{Api}/list", new { })).Select(r => r.Id));
+        var elsewhere = await ScopedAsync(async s => { var r = new MaterialRatio { Name = $"外项目{label}", ProjectId = 101 }; await s.GetRequiredService<ISqlSugarRepository<MaterialRatio>>().InsertAsync(r); return r; });
+        var list = await app.PostAsync<List<MaterialRatioItemResponse>>($"{Api}/list", new { });
+        Assert.Contains(ratio.Id, list.Select(r => r.Id));
+        Assert.DoesNotContain(elsewhere.Id, list.Select(r => r.Id));
+        Assert.Equal([ratio.Id], (await app.PostAsync<List<MaterialRatioItemResponse>>($"{Api}/list", new { id = ratio.Id })).Select(r => r.Id));
         Assert.Equal($"C{label}", (await app.GetAsync<MaterialRatioResponse>($"{Api}/Get?Id={ratio.Id}")).ConcreteLabel);
 
         var set = Ratio($"设置{label}", label + 2000, (9102, 4), (0, 1));

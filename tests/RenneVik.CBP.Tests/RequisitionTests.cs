@@ -69,6 +69,8 @@ public class RequisitionTests(AppFixture app)
         Assert.Equal(ApplyStatus.Completed, (await app.GetAsync<RawMaterialRrequisitionResponse>($"{Api}/Get?Id={requisition.Id}")).ApplicationStatus);
         await app.PublishAsync("RenneVik.CBP.RawMaterialRrequisition:ChangeStatus", new ChangeStatusRequest { productionBatchId = batchId, ApplicationStatus = 2 });
         await AppFixture.EventuallyAsync(() => RowsAsync<RawMaterialRrequisition>(r => r.Id == requisition.Id), l => l.Single().ApplicationStatus == ApplyStatus.Review_Failed);
+        Assert.True(await app.PostAsync<bool>($"{Api}/ChangeStatus", new ChangeStatusRequest { productionBatchId = batchId, ApplicationStatus = 0 }));
+        Assert.Equal(ApplyStatus.Pending, (await app.GetAsync<RawMaterialRrequisitionResponse>($"{Api}/Get?Id={requisition.Id}")).ApplicationStatus);
 
         var bad = await app.Client.PostAsJsonAsync($"{Api}/ChangeStatus", new ChangeStatusRequest { productionBatchId = batchId, ApplicationStatus = 5 });
         Assert.Equal(HttpStatusCode.BadRequest, bad.StatusCode);
@@ -80,13 +82,14 @@ public class RequisitionTests(AppFixture app)
         var order = await InsertAsync(new Orders { StirPlantId = 100, TableState = 3, OrderCode = "1USE", TableNumber = 5 });
         var used = await InsertAsync(new RawMaterialRrequisition { OrderId = order.Id, RawMaterialName = "用量报表石子", RawMaterialNumber = 7, Applicant = "领料员" });
         var plant = DateTime.Now.Ticks;
-        await InsertAsync(new RawMaterialRrequisition { StirPlantId = plant, TableNumber = 3, Status = 1 });
+        await InsertAsync(new RawMaterialRrequisition { StirPlantId = plant, TableNumber = 3, Status = 1, TableItemId = 9 });
         await InsertAsync(new RawMaterialRrequisition { StirPlantId = plant, TableNumber = 4 });
         await InsertAsync(new RawMaterialRrequisition { StirPlantId = plant, TableNumber = 50, Status = 2 });
 
         var report = await app.PostAsync<PagedList<PageUseRawMaterialResponse>>($"{Api}/getPages", new { name = "用量报表" });
         Assert.Equal(("领料员", 5m), (report.Items.Single().MaterialApplicant, report.Items.Single().TableNumber));
         Assert.Equal(7m, (await app.PostAsync<List<SumResponse>>($"{Api}/GetSumItemNumber", new { id = plant })).Single().sum);
+        Assert.Equal(3m, (await app.PostAsync<List<SumResponse>>($"{Api}/GetSumItemNumber", new { id = plant, tableItemId = 9 })).Single().sum);
 
         Assert.Contains(used.Id, (await app.PostAsync<PagedList<PageRawMaterialRrequisitionItemResponse>>($"{Api}/page", new { size = 1000 })).Items.Select(r => r.Id));
         Assert.Contains(used.Id, (await app.PostAsync<List<RawMaterialRrequisitionResponse>>($"{Api}/list", new { })).Select(r => r.Id));

@@ -415,7 +415,7 @@ public partial class OrdersService : BaseService, IOrdersService
             }
         }
 
-        if (result != null && result.SyncStatus == RenneVik.Enums.SyncStatus.Failed && !string.IsNullOrWhiteSpace(request.ResultEventId))
+        if (result != null && result.SyncStatus == RenneVik.Enums.SyncStatus.Success && !string.IsNullOrWhiteSpace(request.ResultEventId))
         {
             await MessageCenter.PublishSyncResultAsync(request.ResultEventId, result, cancellationToken);
             _ = await ClearCacheAsync(cancellationToken).ConfigureAwait(false);
@@ -465,12 +465,12 @@ public partial class OrdersService : BaseService, IOrdersService
             throw Oops.Oh(ErrorCode.D1000);
         }
         var sampleMenu = request.Adapt<Orders>();
-        var day = System.DateTime.Today;
+        var day = System.DateTime.Today.ToString("yyyyMMdd");
         var orderCode = day + "01";
         var entity = await _repository.AsQueryable().Where(order => order.OrderCode.ToString().Contains(day.ToString()) && !string.IsNullOrEmpty(order.OrderCode.ToString())).OrderByDescending(order => order.OrderCode).FirstAsync();
         if (entity != null)
         {
-            orderCode = entity.OrderCode + 1.ToLong().ToString();
+            orderCode = (long.Parse(entity.OrderCode) + 1).ToString();
         }
         sampleMenu.OwnerId = User.OwnerId;
         sampleMenu.TableState = CbpOrdersStatus.CBP_PENDING.ToInt();

@@ -103,9 +103,8 @@ namespace RenneVik.CBP.Service
 
                     // Workshop names are sorted by workshop id, deduplicated and joined with
                     // commas. For example, lines with workshops 3, 1 and 3 give the names of
-                    // workshops 1 and 3. The names come from every scheduling line loaded for the
-                    // page.
-                    if (sds.HasVal()) item.WorkShopName = string.Join(",", sds.OrderBy(o => o.ProductionWorkShopId).Select(s => s.ProductionWorkShop).Distinct());
+                    // workshops 1 and 3. The names come from this order's own scheduling lines.
+                    if (sds.HasVal()) item.WorkShopName = string.Join(",", sds.Where(t => t.OrderId == item.Id).OrderBy(o => o.ProductionWorkShopId).Select(s => s.ProductionWorkShop).Distinct());
 
                     // Each order gets only the scheduling lines whose OrderId matches its own Id.
                     item.SchedulingDetals = sds?.Where(t => t.OrderId == item.Id).ToList();

@@ -444,10 +444,9 @@ namespace RenneVik.CBP.Service
             foreach (var item in data)
             {
 
-                // ApplyNumber.Value throws when an order has no apply number, which ends the whole
-                // call.
+                // A missing apply number counts as 0, as in GetInventoryData.
                 item.SurplusGenerationNumber
-                    = item.TableNumber - item.ApplyNumber.Value;
+                    = item.TableNumber - (item.ApplyNumber ?? default(int));
 
                 // Items in the list come from Select, so this check does not change the outcome.
                 // BackNumber is 0 when an order has no back rows.

@@ -111,7 +111,7 @@ public partial class OrdersService : BaseService, IOrdersService
         return await _repository.AsQueryable()
             .ClearFilter()
             .Where(m => SqlFunc.SqlDateDiff(DateType.Hour, date, m.RequiredTime) >= 24 && m.TableState != 7)
-            .Where(m => m.IsIncrease == true)
+            .Where(m => m.IsIncrease == true && lands.Contains(m.ProjectId))
             .OrderByDescending(m => m.RequiredTime)
             .Select<OrdersResponse>()
             .ToListAsync(true, cancellationToken);
@@ -311,9 +311,9 @@ public partial class OrdersService : BaseService, IOrdersService
             .Select<OutSideOrdersReportResponse>()
             .Select(a => new OutSideOrdersReportResponse
             {
-                TotalExcessNumber = SqlFunc.Subqueryable<Orders>().Where(o => o.TableState == 11 && o.TableNumber > a.OrdersQuantity).Sum(o => o.TableNumber - o.OrdersQuantity)??0,
-                TotalExcessOutsideNumber = SqlFunc.Subqueryable<Orders>().Where(o => o.TableState == 11 && o.TableNumber > a.OrdersQuantity && o.ProjectId == 1950831665601818625).Sum(o => o.TableNumber - o.OrdersQuantity) ?? 0,
-                TotalExcessTableNumber = SqlFunc.Subqueryable<Orders>().Where(o => o.TableState == 11 && o.TableNumber > a.OrdersQuantity && o.ProjectId != 1950831665601818625).Sum(o => o.TableNumber - o.OrdersQuantity) ?? 0,
+                TotalExcessNumber = SqlFunc.Subqueryable<Orders>().Where(o => o.TableState == 11 && o.TableNumber > o.OrdersQuantity).Sum(o => o.TableNumber - o.OrdersQuantity)??0,
+                TotalExcessOutsideNumber = SqlFunc.Subqueryable<Orders>().Where(o => o.TableState == 11 && o.TableNumber > o.OrdersQuantity && o.ProjectId == 1950831665601818625).Sum(o => o.TableNumber - o.OrdersQuantity) ?? 0,
+                TotalExcessTableNumber = SqlFunc.Subqueryable<Orders>().Where(o => o.TableState == 11 && o.TableNumber > o.OrdersQuantity && o.ProjectId != 1950831665601818625).Sum(o => o.TableNumber - o.OrdersQuantity) ?? 0,
                 TotalNotInitiateNumber = SqlFunc.Subqueryable<Orders>().Where(o => o.TableState == 11 && o.InitiateState != 1 && o.InitiateState != 2).Sum(o => o.TableNumber) ?? 0,
                 TotalNotInitiateOutsideNumber = SqlFunc.Subqueryable<Orders>().Where(o => o.TableState == 11 && o.InitiateState != 1 && o.InitiateState != 2 && o.ProjectId == 1950831665601818625).Sum(o => o.TableNumber) ?? 0,
                 TotalNotInitiateTableNumber = SqlFunc.Subqueryable<Orders>().Where(o => o.TableState == 11 && o.InitiateState != 1 && o.InitiateState != 2 && o.ProjectId != 1950831665601818625).Sum(o => o.TableNumber) ?? 0,

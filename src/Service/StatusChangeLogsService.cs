@@ -160,7 +160,7 @@ public class StatusChangeLogsService : IStatusChangeLogsService, IDynamicApiCont
         {
             var orderids = request.Select(t => t.Id).ToList();
             //如果有订单数据需要修改; 否则添加数据
-            var data  = await _repository.AsQueryable().Where(t => orderids.Contains(t.OrderId) &&t.SourceType == 1).ToListAsync(cancellationToken);
+            var data  = await _repository.AsQueryable().Where(t => orderids.Contains(t.OrderId)).ToListAsync(cancellationToken);
            
             var updateorder = new List<StatusChangeLogs>();
             var resultlist= new List<StatusChangeLogs>();

@@ -83,9 +83,12 @@ public class OrdersTests(AppFixture app)
         Assert.Equal(HttpStatusCode.BadRequest, response.StatusCode);
         Assert.Contains("提料数量不能小于1", await response.Content.ReadAsStringAsync());
 
-        var overdue = await InsertAsync(new Orders { IsIncrease = true, RequiredTime = DateTime.Now.AddDays(3), TableState = 3 });
+        var overdue = await InsertAsync(new Orders { ProjectId = 4100, IsIncrease = true, RequiredTime = DateTime.Now.AddDays(3), TableState = 3 });
+        var elsewhere = await InsertAsync(new Orders { ProjectId = 4200, IsIncrease = true, RequiredTime = DateTime.Now.AddDays(3), TableState = 3 });
+        var land = await InsertAsync(new Detail { UserId = 7, ProjectId = 4100 });
         try
         {
+            Assert.Equal([overdue.Id], (await app.PostAsync<List<OrdersResponse>>($"{Api}/GetIsOverLoadList/7", new { })).Select(o => o.Id));
             response = await app.Client.PostAsJsonAsync($"{Api}/PickUp", new SetPickUpOrdersRequest { TableNumber = 5 });
             Assert.Equal(HttpStatusCode.BadRequest, response.StatusCode);
             Assert.Contains("补单后再提料", await response.Content.ReadAsStringAsync());
@@ -93,7 +96,8 @@ public class OrdersTests(AppFixture app)
         finally
         {
             using var scope = app.Services.CreateScope();
-            await scope.ServiceProvider.GetRequiredService<ISqlSugarRepository<Orders>>().DeleteAsync(o => o.Id == overdue.Id);
+            await scope.ServiceProvider.GetRequiredService<ISqlSugarRepository<Orders>>().DeleteAsync(o => o.Id == overdue.Id || o.Id == elsewhere.Id);
+            await scope.ServiceProvider.GetRequiredService<ISqlSugarRepository<Detail>>().DeleteAsync(d => d.Id == land.Id);
         }
     }
 
@@ -128,6 +132,11 @@ public class OrdersTests(AppFixture app)
         Assert.Equal([scheduled.Id], (await app.PostAsync<PagedList<OrderItemsPageResponse>>($"{Api}/GetSchedulOrderPageList", new { orderCode = code, pickUpState = 2 })).Items.Select(o => o.Id));
         Assert.Equal([delivering.Id], (await app.PostAsync<PagedList<PageOrdersItemResponse>>($"{Api}/ExcessPage", new { orderCode = code + "2" })).Items.Select(o => o.Id));
         Assert.Equal("二号工地", (await app.PostAsync<PagedList<PageOrdersItemResponse>>($"{Api}/ExcessPage", new { orderCode = code + "5" })).Items.Single().OrderType);
+        var shops = new[] { await InsertAsync(new ShopFloorInformation { Name = code + "甲" }), await InsertAsync(new ShopFloorInformation { Name = code + "乙" }) };
+        var excess = new[] { await InsertAsync(new Orders { StirPlantId = 100, OverloadNumber = 1, ApplicantId = 4300 }), await InsertAsync(new Orders { StirPlantId = 100, OverloadNumber = 1, ApplicantId = 4300 }) };
+        for (var i = 0; i < 2; i++) await InsertAsync(new Scheduling { OrderId = excess[i].Id, ProductionWorkShopId = shops[i].Id });
+        var excessPage = (await app.PostAsync<PagedList<PageOrdersItemResponse>>($"{Api}/ExcessPage", new { applicantId = 4300 })).Items;
+        Assert.Equal(shops.Select(s => s.Name), excess.Select(o => excessPage.Single(i => i.Id == o.Id).WorkShopName));
 
         var plant = await app.PostAsync<PagedList<PageOrdersItemResponse>>($"{Api}/Page", new { tableState = 1, orderCode = code });
         Assert.Equal(("列表配比", "内部订单", 4m), (plant.Items.Single().RatioPlanName, plant.Items.Single().OrderType, plant.Items.Single().TableProduced));
@@ -175,8 +184,8 @@ public class OrdersTests(AppFixture app)
     public async Task The_outside_orders_report_lists_totals_and_exports_the_rows()
     {
         const long plant = 777;
-        await InsertAsync(new Orders { ProjectId = plant, OrderCode = "1OUT1", TableNumber = 10, OrdersQuantity = 8, TableState = 11, InitiateState = 0, ConsignorName = "老王" });
-        await InsertAsync(new Orders { ProjectId = plant, OrderCode = "1OUT2", TableNumber = 5, OrdersQuantity = 5, TableState = 11, InitiateState = 1, TeamState = 2 });
+        await InsertAsync(new Orders { ProjectId = plant, OrderCode = "1OUT1", TableNumber = 10, OrdersQuantity = 12, TableState = 11, InitiateState = 0, ConsignorName = "老王" });
+        await InsertAsync(new Orders { ProjectId = plant, OrderCode = "1OUT2", TableNumber = 5, OrdersQuantity = 3, TableState = 11, InitiateState = 1, TeamState = 2 });
 
         var page = await app.PostAsync<PagedList<PageOutSideOrdersItemItemResponse>>($"{Api}/OutSideOderPageList", new { stirPlantId = plant, orderCode = "1OUT1" });
         Assert.Equal("老王", page.Items.Single().Consignee);
@@ -235,6 +244,10 @@ public class OrdersTests(AppFixture app)
         using var scope = app.Services.CreateScope();
         var orders = scope.ServiceProvider.GetRequiredService<ISqlSugarRepository<Orders>>();
         var id = (await orders.AsQueryable().Where(o => o.TableItemName == "RECORD").ToListAsync()).Single().Id;
+        Assert.True(await app.PostAsync<bool>($"{Api}/Set", new SetOrdersRequest { TableNumber = 1, TableItemName = "RECORD-NEXT" }));
+        var codes = (await orders.AsQueryable().Where(o => o.TableItemName.StartsWith("RECORD")).ToListAsync()).OrderBy(o => o.TableItemName.Length).Select(o => o.OrderCode).ToList();
+        Assert.StartsWith(DateTime.Today.ToString("yyyyMMdd"), codes[0]);
+        Assert.Equal(long.Parse(codes[0]) + 1, long.Parse(codes[1]));
 
         var read = await app.GetAsync<OrdersResponse>($"{Api}/Get?Id={id}");
         Assert.Equal((7m, 7L, "Tester"), (read.TableNumber, read.ApplicantId, read.Applicant));
@@ -251,8 +264,9 @@ public class OrdersTests(AppFixture app)
 
         await app.PublishAsync("RenneVik.CBP.Orders:Set", new SetOrdersRequest { TableItemName = "VIA-CAP", TableNumber = 3 });
         var viaCap = await AppFixture.EventuallyAsync(() => orders.AsQueryable().Where(o => o.TableItemName == "VIA-CAP").ToListAsync(), l => l.Count == 1);
-        await app.PublishAsync("RenneVik.CBP.Orders:Sync", new RenneVik.Request.SyncRequest<SetOrdersRequest> { BusinessId = viaCap[0].Id, Data = new SetOrdersRequest { TableItemName = "VIA-CAP", TableNumber = 4 } });
-        await AppFixture.EventuallyAsync(() => OrderAsync(viaCap[0].Id), o => o.TableNumber == 4);
+        await app.PublishAsync("RenneVik.CBP.Orders:Sync", new RenneVik.Request.SyncRequest<SetOrdersRequest> { Id = 25, BusinessId = viaCap[0].Id, Data = new SetOrdersRequest { TableItemName = "VIA-CAP", TableNumber = 4 }, ResultEventId = AppFixture.ResultTopic });
+        await AppFixture.EventuallyAsync(() => Task.FromResult(SyncResultProbe.Received.Any(r => r.Id == 25 && r.BusinessId == viaCap[0].Id && r.SyncStatus == SyncStatus.Success)), got => got);
+        Assert.Equal(4m, (await OrderAsync(viaCap[0].Id)).TableNumber);
         await app.PublishAsync("RenneVik.CBP.Orders:Delete", new KeyOrdersRequest { Id = viaCap[0].Id });
         await AppFixture.EventuallyAsync(() => OrderAsync(viaCap[0].Id), o => o == null);
     }

@@ -62,12 +62,15 @@ public class StatusChangeLogsTests(AppFixture app)
         var order = await OrderAsync(status: 2);
         var other = await OrderAsync(status: 3);
         Assert.True(await AddAsync(order, 2, "旧内容"));
+        Assert.True(await AddAsync(order, 2, "旧操作", sourceType: 2));
         var batch = new[]
         {
             new SetStatusChangeRequest { Id = order, Status = 2, MessageStr = "新内容", SourceType = 1 },
             new SetStatusChangeRequest { Id = other, Status = 3, MessageStr = "新增", SourceType = 1 },
+            new SetStatusChangeRequest { Id = order, Status = 2, MessageStr = "新操作", SourceType = 2 },
         };
         Assert.True(await app.PostAsync<bool>($"{Api}/AddBachStatusChangeLogs/false", batch));
+        Assert.Equal("新操作", (await ByOrderAsync(order, 2)).Single().MessageStr);
 
         var logs = await app.PostAsync<List<StatusChangeLogsResponse>>($"{Api}/List/1", new[] { order, other });
         Assert.Equal(["新内容", "新增"], logs.OrderBy(l => l.OrderId == other).Select(l => l.MessageStr));

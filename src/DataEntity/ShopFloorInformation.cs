@@ -75,7 +75,7 @@ namespace RenneVik.CBP.DataEntity
         /// 图片路径
         /// </summary>
         [DisplayName("图片路径"), Display(Name = "图片路径")]
-        [SugarColumn(ColumnDescription = "图片路径(多个路劲用逗号隔开)", DefaultValue = "‘’", Length = 4000)]
+        [SugarColumn(ColumnDescription = "图片路径(多个路劲用逗号隔开)", DefaultValue = "", Length = 4000)]
         [MaxLength(4000)]
         public virtual string ImgUrl { get; set; }
 

@@ -314,9 +314,10 @@ ISchedulingService
             var info = await _repository.AsQueryable().Where(t => requestList.Select(st => st.ProductionWorkShopId).Contains(t.ProductionWorkShopId) && t.CreateTime.ToString("yyyyMMdd") == DateTime.Now.ToString("yyyyMMdd")).ToListAsync(cancellationToken);
             foreach (var subItem in model)
             {
-                var shopCode = shopList.FirstOrDefault(x => x.Id == subItem.ProductionWorkShopId).Code + "sc" + DateTime.Now.ToString("yyyyMMdd");
+                var shopCode = shopList.FirstOrDefault(x => x.Id == subItem.ProductionWorkShopId)?.Code + "sc" + DateTime.Now.ToString("yyyyMMdd");
                 var num = info.Where(t => t.ProductionWorkShopId == subItem.ProductionWorkShopId).Count();
                 subItem.SclNumber = shopCode + $"00{num + 1}";
+                info.Add(subItem);
             }
             model.ForEach(x => x.Status = (int)CbpSchedulingStatus.Scheduled);
             result = await _repository.InsertRangeAsync(model, cancellationToken);

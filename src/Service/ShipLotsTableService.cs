@@ -201,6 +201,7 @@ namespace RenneVik.CBP.Service
         [ApiDescriptionSettings(Name = "DispatchAsync")]
         [HttpPost]
         [DisplayName("成品料配送")]
+        [UnitOfWork]
         public virtual async Task<bool> DispatchAsync(ShipLotsTableRequest request, CancellationToken cancellationToken = default)
         {
             if (request == null || request.SchedulingId <= 0 || request.DistributeNumber <= 0M || request.DeliveryTrains.IsEmpty())
@@ -225,7 +226,7 @@ namespace RenneVik.CBP.Service
                 request.PouringMethod = string.Empty;
             }
 
-            var scheduing = await _schedulingrepository.GetByIdAsync(request.SchedulingId, cancellationToken);
+            var scheduing = await _schedulingrepository.AsQueryable().TranLock().FirstAsync(t => t.Id == request.SchedulingId, cancellationToken);
 
             if (!scheduing.HasVal())
             {
@@ -289,7 +290,7 @@ namespace RenneVik.CBP.Service
                 var shop = await shopService.GetAsync(new KeyShopFloorInformationRequest { Id = scheduing.ProductionWorkShopId }, cancellationToken);
                 var shopName = shop?.Name;
 
-                var order = _orderRepository.AsQueryable().First(t => t.Id == scheduing.OrderId);
+                var order = _orderRepository.AsQueryable().TranLock().First(t => t.Id == scheduing.OrderId);
 
                 order.DeliveredNumber += request.DistributeNumber;
 
@@ -592,7 +593,7 @@ namespace RenneVik.CBP.Service
             var scService = _provider.GetService<IStatusChangeLogsService>();
 
             var sooR = await scService.AddStatusChangeLogs(
-               new SetStatusChangeRequest { Id = _scheduling.OrderId, Status = (short)OrderStatus.Processing3, StatusName = L.Get("order_InprogressStr_End", "配送完成").ToString(), MessageStr = string.Format(L.Get("order_InprogressStr_End", "{0}配送完成，共配送{1}m³").ToString(), _scheduling.ProductionWorkShop, _scheduling.DeliveredNumber), CreateName = _userManager.RealName, SourceType = (short)EnumSourceType.Orders }, false, cancellationToken);
+               new SetStatusChangeRequest { Id = _scheduling.OrderId, Status = (short)OrderStatus.Processing3, StatusName = L.Get("order_Inprogress_End", "配送完成").ToString(), MessageStr = string.Format(L.Get("order_InprogressStr_End", "{0}配送完成，共配送{1}m³").ToString(), _scheduling.ProductionWorkShop, _scheduling.DeliveredNumber), CreateName = _userManager.RealName, SourceType = (short)EnumSourceType.Orders }, false, cancellationToken);
 
             if (!sooR)
             {
@@ -627,7 +628,7 @@ namespace RenneVik.CBP.Service
 
             if (request.Section.HasVal())
             {
-                section = WebUtility.UrlDecode(request.Section);
+                section = request.Section;
             }
 
             IEnumerable<DeliveryReceiptItemResponse> data = await GetShipLotsTableByOrderIdAsync(request.Id, section, cancellationToken);

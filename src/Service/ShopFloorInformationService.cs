@@ -291,7 +291,7 @@ public class ShopFloorInformationService(IServiceProvider provider, IUserManager
         }
         else
         {
-            entity.Code = "CJ+1";
+            entity.Code = "CJ1";
         }
 
         bool result = false;

@@ -94,8 +94,10 @@ public class TransferLogService(
     [HttpPost]
     [DisplayName("设置TransferLog")]
     [ApiDescriptionSettings(Name = "SetTransferProduction")]
+    [UnitOfWork]
     public virtual async Task<bool> SetTransferProductionAsync(List<SetTransferLogRequest> requestList, CancellationToken cancellationToken = default)
     {
+        if (!requestList.HasVal()) throw Oops.Oh(ErrorCode.Warn001);
         foreach (var requestItem in requestList)
         {
             // Every item is validated before anything is written, so a single bad item stops the
@@ -181,8 +183,7 @@ public class TransferLogService(
 
         var _schedulingItem2 = await _schedulingRepository.AsQueryable().Where(t => t.Id == _tranferId)
             .Select<SchedulingResponse>().FirstAsync(cancellationToken);
-        // Adds this batch to the source schedule's running transferred total. SetAsync subtracts
-        // it instead.
+        // Adds this batch to the source schedule's running transferred total, as SetAsync does.
         _schedulingItem2.ConvertingNumber = _schedulingItem2.ConvertingNumber + ConvertingNumber;
 
         var _scheduling4Item = _schedulingItem2.Adapt<Scheduling>();
@@ -218,8 +219,7 @@ public class TransferLogService(
         }
 
         // Reports only whether the transfer logs were inserted. The follow-up schedules, the
-        // updated totals and the logs are written through separate calls with no enclosing
-        // transaction.
+        // updated totals and the logs are written in the action's one transaction.
         return result;
     }
 
@@ -232,10 +232,10 @@ public class TransferLogService(
     [HttpPost]
     [DisplayName("设置TransferLog")]
     [ApiDescriptionSettings(Name = "Set")]
+    [UnitOfWork]
     public virtual async Task<bool> SetAsync(List<SetTransferLogRequest> requestList, CancellationToken cancellationToken = default)
     {
-        // An empty or null list is rejected here. SetTransferProductionAsync has no such guard,
-        // and an empty list there ends up querying with a null Id.
+        // An empty or null list is rejected here, as in SetTransferProductionAsync.
         if (!requestList.HasVal()) throw Oops.Oh(ErrorCode.Warn001);
         bool result = false;
         var TransferOut = requestList.FirstOrDefault()?.TransferOut;
@@ -248,10 +248,9 @@ public class TransferLogService(
             .Where(t => t.SchedulingId == _tranferId)
             .SumAsync(t => t.DistributeNumber);
 
-        // Unlike SetTransferProductionAsync, this adds all distributed ship-lot quantities of
-        // every status to the limit instead of subtracting them, and it has no per-item positivity
-        // check.
-        if (ConvertingNumber > (_tranferNumber + _tranferConvertingNumber))
+        // Unlike SetTransferProductionAsync, this subtracts the distributed ship-lot quantities of
+        // every status from the limit, and it has no per-item positivity check.
+        if (ConvertingNumber > (_tranferNumber - _tranferConvertingNumber))
         {
             throw Oops.Oh("当前转出的数量总和不能比当前剩余生产的数量多");
         }
@@ -283,9 +282,8 @@ public class TransferLogService(
         // 更新生产令单
         var _schedulingItem2 = await _schedulingRepository.AsQueryable().Where(t => t.Id == _tranferId)
             .Select<SchedulingResponse>().FirstAsync(cancellationToken);
-        // Subtracts the batch total from the source schedule's transferred count, so the count can
-        // drop below zero.
-        _schedulingItem2.ConvertingNumber = _schedulingItem2.ConvertingNumber - ConvertingNumber;
+        // Adds the batch total to the source schedule's transferred count.
+        _schedulingItem2.ConvertingNumber = _schedulingItem2.ConvertingNumber + ConvertingNumber;
 
         var _scheduling4Item = _schedulingItem2.Adapt<Scheduling>();
         await _schedulingRepository.UpdateAsync(_scheduling4Item, cancellationToken);

@@ -22,6 +22,7 @@ internal sealed class QueryCore
     Func<object[], List<object[]>, object> _selector;   // (first row, group or null) → result
     bool _aggregates;
     HashSet<Type> _subTables = new();         // tables read by SqlFunc.Subqueryable<T>() in lambdas
+    internal bool Lock;                       // TranLock: the first table's rows are read FOR UPDATE (all of them, as filters run in memory)
 
     public QueryCore(SqlSugarClient db, Type table) { _db = db; _types = new() { table }; }
     QueryCore(SqlSugarClient db, QueryCore source, Type result) { _db = db; _source = source; _types = new() { result }; }
@@ -135,7 +136,7 @@ internal sealed class QueryCore
     public async Task<TR> ExecAsync<TR>(Func<List<object>, TR> finish, CancellationToken ct)
     {
         var ctx = new ExecContext(_db);
-        foreach (var t in Tables().Distinct()) await ctx.LoadAsync(t, ct);
+        foreach (var t in Tables().Distinct()) await ctx.LoadAsync(t, ct, Lock && t == _types[0]);
         var outer = ExecContext.Current;
         ExecContext.Current = ctx;
         try { return finish(Run(ctx)); }
@@ -300,9 +301,9 @@ internal sealed class ExecContext
 
     public ExecContext(SqlSugarClient db) => _db = db;
 
-    public async Task LoadAsync(Type t, CancellationToken ct)
+    public async Task LoadAsync(Type t, CancellationToken ct, bool forUpdate = false)
     {
-        if (!_tables.ContainsKey(t)) _tables[t] = await _db.LoadAsync(t, ct);
+        if (!_tables.ContainsKey(t)) _tables[t] = await _db.LoadAsync(t, ct, forUpdate);
     }
 
     public List<object> Rows(Type t) =>

@@ -15,6 +15,8 @@ public class SugarQueryable<T>
     public SugarQueryable<T> OrderByDescending(Expression<Func<T, object>> expression) { Core.Order(expression, true); return this; }
     public SugarQueryable<T> GroupBy(Expression<Func<T, object>> expression) { Core.GroupBy(expression); return this; }
     public SugarQueryable<T> ClearFilter() => this;
+    /// <summary>Locks the rows read until the transaction ends, so a read-modify-write is not interleaved.</summary>
+    public SugarQueryable<T> TranLock() { Core.Lock = true; return this; }
 
     public SugarQueryable<T, T2> InnerJoin<T2>(Expression<Func<T, T2, bool>> joinExpression) where T2 : class, new() => new(Core.Join(typeof(T2), joinExpression, false));
     public SugarQueryable<T, T2> LeftJoin<T2>(Expression<Func<T, T2, bool>> joinExpression) where T2 : class, new() => new(Core.Join(typeof(T2), joinExpression, true));

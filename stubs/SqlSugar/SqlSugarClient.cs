@@ -1,6 +1,7 @@
 // Stand-in for the SqlSugar ORM (not served here): only the members this project calls; rows live in PostgreSQL through Npgsql, queries are evaluated in memory.
 using System.Data;
 using System.Linq.Expressions;
+using DotNetCore.CAP;
 using Npgsql;
 
 namespace SqlSugar;
@@ -11,6 +12,7 @@ public sealed class SqlSugarClient : IDisposable
     readonly NpgsqlConnection _conn;
     readonly SemaphoreSlim _gate = new(1, 1);   // one command at a time on the connection
     NpgsqlTransaction _tran;
+    ICapTransaction _capTran;                   // set when CAP messages wait for the transaction's commit
 
     public SqlSugarClient(string connectionString)
     {
@@ -37,13 +39,18 @@ public sealed class SqlSugarClient : IDisposable
         return ids.Length == 0 ? 0 : await ExecuteAsync($"DELETE FROM {Q(m.Table)} WHERE {Q(m.Key.Name)} = ANY(@p0)", new object[] { ids }, ct);
     }
 
-    public void BeginTran()
+    public void BeginTran() => BeginTran(null);
+
+    /// <summary>Begins the transaction; with a publisher, what it publishes meanwhile is stored in the transaction and sent once it commits.</summary>
+    public void BeginTran(ICapPublisher publisher)
     {
         _gate.Wait();
         try
         {
             if (_conn.State != ConnectionState.Open) _conn.Open();
-            _tran ??= _conn.BeginTransaction();
+            if (_tran != null) return;
+            _capTran = publisher == null ? null : _conn.BeginTransaction(publisher, autoCommit: false);
+            _tran = (NpgsqlTransaction)_capTran?.DbTransaction ?? _conn.BeginTransaction();
         }
         finally { _gate.Release(); }
     }
@@ -57,12 +64,14 @@ public sealed class SqlSugarClient : IDisposable
         _gate.Wait();
         try
         {
-            if (commit) _tran.Commit(); else _tran.Rollback();
+            if (_capTran != null) { if (commit) _capTran.Commit(); else _capTran.Rollback(); }
+            else if (commit) _tran.Commit(); else _tran.Rollback();
         }
         finally
         {
+            _capTran?.Dispose();
             _tran.Dispose();
-            _tran = null;
+            (_tran, _capTran) = (null, null);
             _gate.Release();
         }
     }
@@ -98,15 +107,15 @@ public sealed class SqlSugarClient : IDisposable
         finally { _gate.Release(); }
     }
 
-    /// <summary>All rows of an entity's table.</summary>
-    internal async Task<List<object>> LoadAsync(Type type, CancellationToken ct)
+    /// <summary>All rows of an entity's table; locked until the transaction ends when forUpdate is set.</summary>
+    internal async Task<List<object>> LoadAsync(Type type, CancellationToken ct, bool forUpdate = false)
     {
         var m = Meta.Of(type);
         var list = new List<object>();
         await _gate.WaitAsync(ct);
         try
         {
-            await using var cmd = await CommandAsync($"SELECT * FROM {Q(m.Table)}", Array.Empty<object>(), ct);
+            await using var cmd = await CommandAsync($"SELECT * FROM {Q(m.Table)}" + (forUpdate ? " FOR UPDATE" : ""), Array.Empty<object>(), ct);
             await using var rd = await cmd.ExecuteReaderAsync(ct);
             var props = Enumerable.Range(0, rd.FieldCount)
                 .Select(i => m.Columns.FirstOrDefault(p => p.Name.Equals(rd.GetName(i), StringComparison.OrdinalIgnoreCase))).ToArray();

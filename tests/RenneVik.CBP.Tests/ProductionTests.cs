@@ -77,6 +77,8 @@ public class ProductionTests(AppFixture app)
         var response = await app.Client.PostAsJsonAsync($"{Api}/SetScheduling", new[] { new SetSchedulingPCRequest { OrderId = picked.Order.Id, ProductionWorkShopId = picked.WorkshopA, Number = 3 } });
         Assert.Equal(HttpStatusCode.BadRequest, response.StatusCode);
         Assert.Contains("排产数量需要和需求单数量一致", await response.Content.ReadAsStringAsync());
+        Assert.True(await app.PostAsync<bool>($"{Api}/SetScheduling", new[] { 4m, 6m }.Select(n => new SetSchedulingPCRequest { OrderId = picked.Order.Id, ProductionWorkShopId = picked.WorkshopA, Number = n })));
+        Assert.Equal(["001", "002"], (await RowsAsync<Scheduling>(s => s.OrderId == picked.Order.Id)).Select(s => s.SclNumber[^3..]).Order());
 
         var flow = await ScheduledAsync();
         Assert.Equal((1, 6m, 4m), (flow.Order.TableState, flow.A.Number, flow.B.Number));
@@ -135,6 +137,20 @@ public class ProductionTests(AppFixture app)
         Assert.Equal((3, 12m, 2m), (order.TableState, order.DeliveredNumber, order.OverloadNumber));
         Assert.All(await RowsAsync<Scheduling>(s => s.OrderId == flow.Order.Id), s => Assert.Equal(3, s.Status));
         Assert.Contains(await RowsAsync<StatusChangeLogs>(l => l.OrderId == flow.Order.Id), l => l.StatusName == "配送完成");
+    }
+
+    [Fact]
+    public async Task Dispatches_at_the_same_time_all_count_and_a_failed_one_leaves_nothing_behind()
+    {
+        var flow = await ScheduledAsync();
+        Assert.All(await Task.WhenAll(Enumerable.Range(0, 5).Select(_ => DispatchAsync(flow.A.Id, 1))), Assert.True);
+        Assert.Equal(5m, (await RowsAsync<Scheduling>(s => s.Id == flow.A.Id)).Single().DeliveredNumber);
+        Assert.Equal(5m, (await RowsAsync<Orders>(o => o.Id == flow.Order.Id)).Single().DeliveredNumber);
+
+        Assert.True(await (await app.Client.DeleteAsync($"/api/cbp/Orders/Delete?Id={flow.Order.Id}")).Content.ReadFromJsonAsync<bool>());
+        await Assert.ThrowsAnyAsync<Exception>(() => DispatchAsync(flow.B.Id, 1));
+        Assert.Empty(await RowsAsync<ShipLotsTable>(s => s.SchedulingId == flow.B.Id));
+        Assert.Empty(await RowsAsync<ProductionBatch>(b => b.SchedulingId == flow.B.Id));
     }
 
     [Fact]
@@ -239,6 +255,9 @@ public class ProductionTests(AppFixture app)
 
         var tooMuch = await app.Client.PostAsJsonAsync($"{TransferApi}/SetTransferProduction", new[] { new SetTransferLogRequest { Id = flow.A.Id, SchedulingId = flow.B.Id, TransferIn = flow.WorkshopB, TransferOut = flow.WorkshopA, Number = 7 } });
         Assert.Equal(HttpStatusCode.BadRequest, tooMuch.StatusCode);
+        await Assert.ThrowsAnyAsync<Exception>(() => app.PostAsync<bool>($"{TransferApi}/SetTransferProduction", new[] { new SetTransferLogRequest { Id = flow.A.Id, SchedulingId = flow.B.Id, TransferIn = flow.WorkshopB, Number = 2 } }));
+        Assert.Equal((0m, 2), ((await RowsAsync<Scheduling>(s => s.Id == flow.A.Id)).Single().ConvertingNumber, (await RowsAsync<Scheduling>(s => s.OrderId == flow.Order.Id)).Count));
+        Assert.Empty(await RowsAsync<TransferLog>(l => l.SchedulingId == flow.B.Id));
 
         Assert.True(await DispatchAsync(flow.B.Id, 1));
         Assert.True(await app.PostAsync<bool>($"{TransferApi}/SetTransferProduction", new[] { transfer }));
@@ -256,8 +275,11 @@ public class ProductionTests(AppFixture app)
         Assert.Equal(flow.WorkshopA, (await app.GetAsync<TransferLogResponse>($"{TransferApi}/Get?Id={log.Id}")).TransferOut);
 
         Assert.True(await app.PostAsync<bool>($"{TransferApi}/SetTransferProduction", new[] { transfer }));
+        Assert.True(await DispatchAsync(flow.A.Id, 1));
+        var overLeft = await app.Client.PostAsJsonAsync($"{TransferApi}/Set", new[] { transfer, transfer, transfer });
+        Assert.Equal(HttpStatusCode.BadRequest, overLeft.StatusCode);
         Assert.True(await app.PostAsync<bool>($"{TransferApi}/Set", new[] { transfer, transfer }));
-        Assert.Equal(0m, (await RowsAsync<Scheduling>(s => s.Id == flow.A.Id)).Single().ConvertingNumber);
+        Assert.Equal(8m, (await RowsAsync<Scheduling>(s => s.Id == flow.A.Id)).Single().ConvertingNumber);
         Assert.True(await (await app.Client.DeleteAsync($"{TransferApi}/Delete?Id={log.Id}")).Content.ReadFromJsonAsync<bool>());
         Assert.Equal(3, (await RowsAsync<TransferLog>(l => l.SchedulingId == flow.B.Id)).Count);
     }

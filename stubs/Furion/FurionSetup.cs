@@ -130,7 +130,7 @@ public static class FurionSetup
                 return;
             }
             var db = context.HttpContext.RequestServices.GetRequiredService<SqlSugarClient>();
-            db.BeginTran(context.HttpContext.RequestServices.GetService<DotNetCore.CAP.ICapPublisher>());
+            db.BeginTran(context.HttpContext.RequestServices.GetRequiredService<DotNetCore.CAP.ICapPublisher>());
             var executed = await next();
             if (executed.Exception == null || executed.ExceptionHandled) db.CommitTran();
             else db.RollbackTran();

@@ -12,7 +12,7 @@ public sealed class SqlSugarClient : IDisposable
     readonly NpgsqlConnection _conn;
     readonly SemaphoreSlim _gate = new(1, 1);   // one command at a time on the connection
     NpgsqlTransaction _tran;
-    ICapTransaction _capTran;                   // set when CAP messages wait for the transaction's commit
+    ICapTransaction _capTran;                   // the same transaction as CAP sees it: its messages wait for the commit
 
     public SqlSugarClient(string connectionString)
     {
@@ -39,9 +39,7 @@ public sealed class SqlSugarClient : IDisposable
         return ids.Length == 0 ? 0 : await ExecuteAsync($"DELETE FROM {Q(m.Table)} WHERE {Q(m.Key.Name)} = ANY(@p0)", new object[] { ids }, ct);
     }
 
-    public void BeginTran() => BeginTran(null);
-
-    /// <summary>Begins the transaction; with a publisher, what it publishes meanwhile is stored in the transaction and sent once it commits.</summary>
+    /// <summary>Begins the transaction; what the publisher publishes meanwhile is stored in it and sent once it commits.</summary>
     public void BeginTran(ICapPublisher publisher)
     {
         _gate.Wait();
@@ -49,8 +47,8 @@ public sealed class SqlSugarClient : IDisposable
         {
             if (_conn.State != ConnectionState.Open) _conn.Open();
             if (_tran != null) return;
-            _capTran = publisher == null ? null : _conn.BeginTransaction(publisher, autoCommit: false);
-            _tran = (NpgsqlTransaction)_capTran?.DbTransaction ?? _conn.BeginTransaction();
+            _capTran = _conn.BeginTransaction(publisher, autoCommit: false);
+            _tran = (NpgsqlTransaction)_capTran.DbTransaction;
         }
         finally { _gate.Release(); }
     }
@@ -64,12 +62,11 @@ public sealed class SqlSugarClient : IDisposable
         _gate.Wait();
         try
         {
-            if (_capTran != null) { if (commit) _capTran.Commit(); else _capTran.Rollback(); }
-            else if (commit) _tran.Commit(); else _tran.Rollback();
+            if (commit) _capTran.Commit(); else _capTran.Rollback();
         }
         finally
         {
-            _capTran?.Dispose();
+            _capTran.Dispose();
             _tran.Dispose();
             (_tran, _capTran) = (null, null);
             _gate.Release();

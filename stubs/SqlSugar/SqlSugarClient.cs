@@ -11,8 +11,7 @@ public sealed class SqlSugarClient : IDisposable
 {
     readonly NpgsqlConnection _conn;
     readonly SemaphoreSlim _gate = new(1, 1);   // one command at a time on the connection
-    NpgsqlTransaction _tran;
-    ICapTransaction _capTran;                   // the same transaction as CAP sees it: its messages wait for the commit
+    ICapTransaction _capTran;                   // the open transaction, as CAP sees it: its messages wait for the commit
 
     public SqlSugarClient(string connectionString)
     {
@@ -46,9 +45,7 @@ public sealed class SqlSugarClient : IDisposable
         try
         {
             if (_conn.State != ConnectionState.Open) _conn.Open();
-            if (_tran != null) return;
-            _capTran = _conn.BeginTransaction(publisher, autoCommit: false);
-            _tran = (NpgsqlTransaction)_capTran.DbTransaction;
+            _capTran ??= _conn.BeginTransaction(publisher, autoCommit: false);
         }
         finally { _gate.Release(); }
     }
@@ -58,7 +55,7 @@ public sealed class SqlSugarClient : IDisposable
 
     void EndTran(bool commit)
     {
-        if (_tran == null) return;
+        if (_capTran == null) return;
         _gate.Wait();
         try
         {
@@ -67,15 +64,14 @@ public sealed class SqlSugarClient : IDisposable
         finally
         {
             _capTran.Dispose();
-            _tran.Dispose();
-            (_tran, _capTran) = (null, null);
+            _capTran = null;
             _gate.Release();
         }
     }
 
     public void Dispose()
     {
-        _tran?.Dispose();
+        _capTran?.Dispose();
         _conn.Dispose();
         _gate.Dispose();
     }
@@ -131,7 +127,7 @@ public sealed class SqlSugarClient : IDisposable
     async Task<NpgsqlCommand> CommandAsync(string sql, IReadOnlyList<object> args, CancellationToken ct)
     {
         if (_conn.State != ConnectionState.Open) await _conn.OpenAsync(ct);
-        var cmd = new NpgsqlCommand(sql, _conn, _tran);
+        var cmd = new NpgsqlCommand(sql, _conn, (NpgsqlTransaction)_capTran?.DbTransaction);
         for (var i = 0; i < args.Count; i++) cmd.Parameters.AddWithValue("p" + i, Conv.ToDb(args[i]));
         return cmd;
     }
